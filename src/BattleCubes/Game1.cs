@@ -137,6 +137,11 @@ namespace BattleCubes
 
         public static List<Texture2D> textures;
 
+        //// Firing Effects ////
+        public static Gameplay.Effects.BattleParticles battleParti;
+        public static Gameplay.Effects.BattleSmoke battleSmoke;
+        public static Gameplay.Effects.Arena arena;
+
         public Game1()
         {
             graphics = new GraphicsDeviceManager(this);
@@ -312,6 +317,9 @@ namespace BattleCubes
             {
                 Content.Load<Texture2D>("Resources/Particles/fire"),
             };
+            battleParti = new Gameplay.Effects.BattleParticles(GraphicsDevice);
+            battleSmoke = new Gameplay.Effects.BattleSmoke(GraphicsDevice);
+            arena = new Gameplay.Effects.Arena();
         }
 
         /// <summary>

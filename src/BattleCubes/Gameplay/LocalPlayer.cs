@@ -9,7 +9,6 @@ using Microsoft.Xna.Framework.Net;
 using BattleCubes.Gameplay.Drops;
 using BattleCubes.Gameplay.Drops.Weapons;
 using Microsoft.Xna.Framework.GamerServices;
-using BattleCubes.Gameplay.Scoreboard;
 using BattleCubes.Gameplay.Effects;
 using BattleCubes.Settings;
 using Microsoft.Xna.Framework.Audio;

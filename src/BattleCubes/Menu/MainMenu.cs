@@ -813,7 +813,7 @@ namespace BattleCubes.Menu
 
                 String strRotatingText = "Press Start to Begin";
                 if (!menuStart)
-                    spriteBatch.DrawString(Font1, strRotatingText, new Vector2(viewWidth / 2 - Font1.MeasureString(strRotatingText).X / 2, viewHeight / 2 - Font1.MeasureString(strRotatingText).Y / 2), new Color(255, 255, 255, (byte)logoFade));
+                    spriteBatch.DrawString(Font1, strRotatingText, new Vector2(viewWidth / 2 - Font1.MeasureString(strRotatingText).X / 2, viewHeight / 2 - Font1.MeasureString(strRotatingText).Y / 2), new Color(255, 255, 255, (int)(byte)logoFade));
                 else
                 {
                     // While player two is choosing how to sign in, only this prompt is drawn; the

@@ -94,7 +94,7 @@ namespace BattleCubes.Menu
             spriteBatch.Begin(SpriteSortMode.BackToFront, BlendState.Additive, SamplerState.LinearClamp, DepthStencilState.Default, null);
             // logoFade stays within roughly 0 to 245, so the cast to byte does not wrap; with
             // additive blending the alpha sets the logo's brightness.
-            spriteBatch.Draw(logo, new Vector2(viewWidth / 2, viewHeight / 2), null, new Color(255, 255, 255, (byte)logoFade), 0f, new Vector2(logo.Width / 2, logo.Height / 2), logoScale, SpriteEffects.None, 0f);
+            spriteBatch.Draw(logo, new Vector2(viewWidth / 2, viewHeight / 2), null, new Color(255, 255, 255, (int)(byte)logoFade), 0f, new Vector2(logo.Width / 2, logo.Height / 2), logoScale, SpriteEffects.None, 0f);
             spriteBatch.End();
         }
     }

@@ -1,0 +1,218 @@
+// Stand-in for XNA 4.0's Microsoft.Xna.Framework.GamerServices: Xbox LIVE sign-in, profiles and
+// the Guide. There is no LIVE and no Guide pane here: sign-in is immediate and local, the
+// marketplace never sells (the game stays in trial), and message boxes print to standard output.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+
+namespace Microsoft.Xna.Framework.GamerServices
+{
+    public enum MessageBoxIcon { None, Error, Warning, Alert }
+
+    /// <summary>
+    /// The component a game adds so that the gamer services run; nothing here needs pumping.
+    /// </summary>
+    public class GamerServicesComponent : GameComponent
+    {
+        public GamerServicesComponent(Game game)
+            : base(game)
+        {
+        }
+    }
+
+    /// <summary>
+    /// A stand-in profile has no gamer picture.
+    /// </summary>
+    public class GamerProfile
+    {
+        public Stream GetGamerPicture()
+        {
+            throw new InvalidOperationException("Stand-in profiles have no gamer picture.");
+        }
+    }
+
+    public abstract class Gamer
+    {
+        private static readonly SignedInGamerCollection signedInGamers = new SignedInGamerCollection();
+
+        /// <summary>
+        /// The profiles signed in on this machine, indexed by pad.
+        /// </summary>
+        public static SignedInGamerCollection SignedInGamers
+        {
+            get { return signedInGamers; }
+        }
+
+        public string Gamertag { get; protected set; }
+        public object Tag { get; set; }
+
+        public GamerProfile GetProfile()
+        {
+            return new GamerProfile();
+        }
+    }
+
+    public class GamerPrivileges
+    {
+        public bool AllowOnlineSessions { get; internal set; }
+        public bool AllowPurchaseContent { get; internal set; }
+    }
+
+    public class SignedInGamer : Gamer
+    {
+        public static event EventHandler<SignedInEventArgs> SignedIn;
+        // Nothing signs a profile out here; the event is kept for the game's handler.
+#pragma warning disable 0067
+        public static event EventHandler<SignedOutEventArgs> SignedOut;
+#pragma warning restore 0067
+
+        internal SignedInGamer(PlayerIndex index, bool isGuest)
+        {
+            PlayerIndex = index;
+            IsGuest = isGuest;
+            Gamertag = "Player" + ((int)index + 1);
+            IsSignedInToLive = true;
+            Privileges = new GamerPrivileges { AllowOnlineSessions = true, AllowPurchaseContent = true };
+        }
+
+        public PlayerIndex PlayerIndex { get; private set; }
+        public bool IsGuest { get; private set; }
+        public bool IsSignedInToLive { get; private set; }
+        public GamerPrivileges Privileges { get; private set; }
+
+        internal static void RaiseSignedIn(SignedInGamer gamer)
+        {
+            if (SignedIn != null)
+                SignedIn(null, new SignedInEventArgs(gamer));
+        }
+    }
+
+    public class SignedInEventArgs : EventArgs
+    {
+        public SignedInEventArgs(SignedInGamer gamer)
+        {
+            Gamer = gamer;
+        }
+
+        public SignedInGamer Gamer { get; private set; }
+    }
+
+    public class SignedOutEventArgs : EventArgs
+    {
+        public SignedOutEventArgs(SignedInGamer gamer)
+        {
+            Gamer = gamer;
+        }
+
+        public SignedInGamer Gamer { get; private set; }
+    }
+
+    /// <summary>
+    /// Signed-in profiles by pad; the indexer gives null for a pad with none.
+    /// </summary>
+    public class SignedInGamerCollection : IEnumerable<SignedInGamer>
+    {
+        private readonly SignedInGamer[] byPad = new SignedInGamer[4];
+
+        public SignedInGamer this[PlayerIndex index]
+        {
+            get { return byPad[(int)index]; }
+        }
+
+        public int Count
+        {
+            get
+            {
+                int count = 0;
+                foreach (SignedInGamer gamer in this)
+                    count++;
+                return count;
+            }
+        }
+
+        internal SignedInGamer SignInNext(bool isGuest)
+        {
+            for (int i = 0; i < byPad.Length; i++)
+            {
+                if (byPad[i] == null)
+                {
+                    byPad[i] = new SignedInGamer((PlayerIndex)i, isGuest);
+                    return byPad[i];
+                }
+            }
+            return null;
+        }
+
+        public IEnumerator<SignedInGamer> GetEnumerator()
+        {
+            foreach (SignedInGamer gamer in byPad)
+            {
+                if (gamer != null)
+                    yield return gamer;
+            }
+        }
+
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return GetEnumerator();
+        }
+    }
+
+    /// <summary>
+    /// The system Guide. Nothing here takes the screen, so IsVisible stays false.
+    /// </summary>
+    public static class Guide
+    {
+        private static bool simulateTrialMode = true;
+
+        /// <summary>
+        /// The marketplace stand-in never sells, so the game is in trial unless a test turns the
+        /// simulation off.
+        /// </summary>
+        public static bool SimulateTrialMode
+        {
+            get { return simulateTrialMode; }
+            set { simulateTrialMode = value; }
+        }
+
+        public static bool IsTrialMode
+        {
+            get { return simulateTrialMode; }
+        }
+
+        public static bool IsVisible
+        {
+            get { return false; }
+        }
+
+        /// <summary>
+        /// No sign-in pane: signs a profile in at once on the lowest free pad. With onlineOnly set
+        /// while another profile is signed in, the new profile is a guest.
+        /// </summary>
+        public static void ShowSignIn(int paneCount, bool onlineOnly)
+        {
+            bool isGuest = onlineOnly && Gamer.SignedInGamers.Count > 0;
+            SignedInGamer gamer = Gamer.SignedInGamers.SignInNext(isGuest);
+            if (gamer != null)
+                SignedInGamer.RaiseSignedIn(gamer);
+        }
+
+        public static void ShowMarketplace(PlayerIndex player)
+        {
+            Console.WriteLine("Marketplace: nothing can be bought here; the game stays in trial mode.");
+        }
+
+        public static void ShowGameInvite(PlayerIndex player, IEnumerable<Gamer> recipients)
+        {
+            Console.WriteLine("Game invites need Xbox LIVE, which is not available here.");
+        }
+
+        public static IAsyncResult BeginShowMessageBox(string title, string text, IEnumerable<string> buttons,
+            int focusButton, MessageBoxIcon icon, AsyncCallback callback, object state)
+        {
+            Console.WriteLine(title + ": " + text);
+            return new CompletedAsyncResult(state, (int?)focusButton, callback);
+        }
+    }
+}
