@@ -165,7 +165,7 @@ namespace Microsoft.Xna.Framework.Net
             byte[] packet = data.TakeData();
             foreach (GamerSlot other in slot.Session.Slots)
             {
-                if (other == slot || other.Owner == null)
+                if (other == slot)
                     continue;
                 LocalNetworkGamer receiver = (LocalNetworkGamer)other.Owner.GamerFor(other);
                 receiver.inbox.Enqueue(new KeyValuePair<NetworkGamer, byte[]>(other.Owner.GamerFor(slot), packet));
@@ -289,6 +289,7 @@ namespace Microsoft.Xna.Framework.Net
     public sealed class NetworkSession : IDisposable
     {
         private readonly SharedSession shared;
+        private readonly Dictionary<GamerSlot, NetworkGamer> gamers = new Dictionary<GamerSlot, NetworkGamer>();
         private readonly List<NetworkGamer> allGamers = new List<NetworkGamer>();
         private readonly List<LocalNetworkGamer> localGamers = new List<LocalNetworkGamer>();
         private readonly List<NetworkGamer> remoteGamers = new List<NetworkGamer>();
@@ -482,9 +483,13 @@ namespace Microsoft.Xna.Framework.Net
 
         internal NetworkGamer GamerFor(GamerSlot slot)
         {
-            return allGamers.First(g => g.slot == slot);
+            return gamers[slot];
         }
 
+        /// <summary>
+        /// A local gamer is among LocalGamers at once; every gamer joins AllGamers, and a remote
+        /// one RemoteGamers, when Update raises its GamerJoined.
+        /// </summary>
         private void AddGamerView(GamerSlot slot)
         {
             NetworkGamer gamer;
@@ -495,20 +500,29 @@ namespace Microsoft.Xna.Framework.Net
                 gamer = local;
             }
             else
-            {
                 gamer = new NetworkGamer(slot, this);
-                remoteGamers.Add(gamer);
-            }
-            allGamers.Add(gamer);
-            Queue(() => { if (GamerJoined != null) GamerJoined(this, new GamerJoinedEventArgs(gamer)); });
+            gamers.Add(slot, gamer);
+            Queue(() =>
+            {
+                allGamers.Add(gamer);
+                if (!gamer.IsLocal)
+                    remoteGamers.Add(gamer);
+                if (GamerJoined != null)
+                    GamerJoined(this, new GamerJoinedEventArgs(gamer));
+            });
         }
 
         private void RemoveGamerView(GamerSlot slot)
         {
             NetworkGamer gamer = GamerFor(slot);
-            allGamers.Remove(gamer);
-            remoteGamers.Remove(gamer);
-            Queue(() => { if (GamerLeft != null) GamerLeft(this, new GamerLeftEventArgs(gamer)); });
+            gamers.Remove(slot);
+            Queue(() =>
+            {
+                allGamers.Remove(gamer);
+                remoteGamers.Remove(gamer);
+                if (GamerLeft != null)
+                    GamerLeft(this, new GamerLeftEventArgs(gamer));
+            });
         }
 
         private void Queue(Action raise)
