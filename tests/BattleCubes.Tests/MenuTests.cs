@@ -1,0 +1,71 @@
+using System.IO;
+using System.Linq;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Input;
+using Microsoft.Xna.Framework.Net;
+using Xunit;
+
+namespace BattleCubes.Tests
+{
+    /// <summary>
+    /// The splash, the title and the main menu's pages, driven by key presses.
+    /// </summary>
+    public class MenuTests
+    {
+        [Fact]
+        public void SplashFadesIntoTheMainMenu()
+        {
+            GameHost.Run(game =>
+            {
+                Game1.splashMenu = new Menu.Splash();
+                Game1.gametype = Game1.GameType.Splash;
+                game.Step(16, 200);
+                Assert.Equal(Game1.GameType.Splash, Game1.gametype);
+                game.Step(16, 400);
+                Assert.Equal(Game1.GameType.Menu, Game1.gametype);
+            });
+        }
+
+        [Fact]
+        public void EnterOnTheTitleSignsInPlayer1AndLoadsTheirStats()
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(GameHost.SaveFile("Player1")));
+            File.WriteAllLines(GameHost.SaveFile("Player1"), new[] { "[Stats]", "7", "3", "False", "2", "0", "0", "1.5" });
+            GameHost.Run(game =>
+            {
+                GameHost.ResetToTitle(game);
+                Game1.playerOneStats = new PlayerStats();
+                game.Press(Keys.Enter);
+
+                Assert.Equal("Player1", Gamer.SignedInGamers[PlayerIndex.One].Gamertag);
+                Assert.True(Game1.mainMenu.menuStart);
+                Assert.Equal(7, Game1.playerOneStats.Kills);
+                Assert.Equal(3, Game1.playerOneStats.Deaths);
+                Assert.Equal(1.5f, Game1.playerOneStats.Sensitivity);
+            });
+        }
+
+        [Fact]
+        public void HostSystemLinkListsPlayer1AndReadyStartsTheRound()
+        {
+            GameHost.Run(game =>
+            {
+                GameHost.HostSystemLink(game);
+                NetworkSession session = Game1.netCode.networkSession;
+
+                Assert.Equal(Game1.GameType.Lobby, Game1.gametype);
+                Assert.True(Game1.lobbyMenu.inLobby);
+                Assert.Equal(NetworkSessionType.SystemLink, session.SessionType);
+                NetworkGamer host = Assert.Single(session.AllGamers);
+                Assert.Equal("Player1", host.Gamertag);
+                Assert.IsType<Player>(host.Tag);
+
+                GameHost.StartRound(game);
+                Assert.Equal(NetworkSessionState.Playing, session.SessionState);
+                Assert.Equal(Game1.GameType.Game, Game1.gametype);
+                Assert.Single(Game1.gamePlay.localPlayers);
+            });
+        }
+    }
+}
