@@ -30,10 +30,21 @@ namespace BattleCubes.Tests
             get { return (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null); }
         }
 
+        /// <summary>
+        /// As MonoGame's own loop does before each update: hands SDL's window, keyboard and mouse
+        /// events to the platform.
+        /// </summary>
+        void PumpEvents()
+        {
+            object platform = typeof(Game).GetField("Platform", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(this);
+            platform.GetType().GetMethod("SdlRunLoop", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(platform, null);
+        }
+
         public void Step(int milliseconds = 16, int count = 1)
         {
             for (int i = 0; i < count; i++)
             {
+                PumpEvents();
                 TimeSpan elapsed = TimeSpan.FromMilliseconds(milliseconds);
                 total += elapsed;
                 Update(new GameTime(total, elapsed));
@@ -105,6 +116,10 @@ namespace BattleCubes.Tests
         {
             game = new TestGame();
             game.RunOneFrame();
+            // MonoGame's run loop shows the window before its first frame; the pointer can only be
+            // warped into a window that is shown.
+            Delegate show = (Delegate)typeof(Game).Assembly.GetType("Sdl+Window").GetField("Show").GetValue(null);
+            show.DynamicInvoke(game.Window.Handle);
             foreach (Action action in work.GetConsumingEnumerable())
                 action();
         }
@@ -160,11 +175,13 @@ namespace BattleCubes.Tests
         }
 
         /// <summary>
-        /// Title, Enter to start as Player1, Host, Host System Link: the lobby of a new session.
+        /// Title, Enter to start as Player1, Host, Host System Link: the lobby of a new session,
+        /// hosted in trial or, by the test's own call, as the full version.
         /// </summary>
-        public static void HostSystemLink(TestGame game)
+        public static void HostSystemLink(TestGame game, bool trial = true)
         {
             ResetToTitle(game);
+            Guide.SimulateTrialMode = trial;
             game.Press(Keys.Enter);
             game.Press(Keys.Down);
             game.Press(Keys.Enter);
