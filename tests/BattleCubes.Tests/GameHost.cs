@@ -7,6 +7,7 @@ using System.Runtime.ExceptionServices;
 using System.Threading;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
@@ -56,6 +57,20 @@ namespace BattleCubes.Tests
             BeginDraw();
             Draw(new GameTime(total, TimeSpan.FromMilliseconds(16)));
             EndDraw();
+        }
+
+        /// <summary>
+        /// Draws a frame and reads the back buffer before it is presented.
+        /// </summary>
+        public Color[] Screenshot()
+        {
+            PresentationParameters pp = GraphicsDevice.PresentationParameters;
+            Color[] pixels = new Color[pp.BackBufferWidth * pp.BackBufferHeight];
+            BeginDraw();
+            Draw(new GameTime(total, TimeSpan.FromMilliseconds(16)));
+            GraphicsDevice.GetBackBufferData(pixels);
+            EndDraw();
+            return pixels;
         }
 
         public void Hold(Keys key)
