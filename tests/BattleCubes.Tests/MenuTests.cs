@@ -67,5 +67,85 @@ namespace BattleCubes.Tests
                 Assert.Single(Game1.gamePlay.localPlayers);
             });
         }
+
+        [Fact]
+        public void SettingsThenBackWritesTheSaveAndANewStartReadsItBack()
+        {
+            GameHost.Run(game =>
+            {
+                GameHost.ResetToTitle(game);
+                game.Press(Keys.Enter);
+                bool inverted = Game1.playerOneStats.Inverted;
+                game.Press(Keys.Down);
+                game.Press(Keys.Down);
+                game.Press(Keys.Enter);
+                game.Press(Keys.Enter);
+                game.Press(Keys.Down);
+                game.Press(Keys.Down);
+                game.Press(Keys.Enter);
+
+                Assert.Equal(!inverted, Game1.playerOneStats.Inverted);
+                Assert.Equal((!inverted).ToString(), File.ReadAllLines(GameHost.SaveFile("Player1"))[3]);
+                PlayerStats restarted = new PlayerStats();
+                restarted.Init(Gamer.SignedInGamers[PlayerIndex.One]);
+                Assert.Equal(!inverted, restarted.Inverted);
+            });
+        }
+
+        [Fact]
+        public void SearchingSystemLinkWithNoOtherHostFindsNoMatchAndBLeaves()
+        {
+            GameHost.Run(game =>
+            {
+                GameHost.ResetToTitle(game);
+                game.Press(Keys.Enter);
+                game.Press(Keys.Enter);
+                game.Press(Keys.Down);
+                game.Press(Keys.Enter);
+
+                Assert.Equal(Game1.GameType.Lobby, Game1.gametype);
+                Assert.Empty(Game1.netCode.availableSessions);
+                Assert.Null(Game1.netCode.networkSession);
+                game.Press(Keys.Escape);
+                Assert.Equal(Game1.GameType.Menu, Game1.gametype);
+            });
+        }
+
+        [Fact]
+        public void JoiningASystemLinkGameOfAnotherHostPlaysItsRound()
+        {
+            GameHost.Run(game =>
+            {
+                GameHost.ResetToTitle(game);
+                game.Press(Keys.Enter);
+                // Another machine hosts the shooting range for this build.
+                if (Gamer.SignedInGamers[PlayerIndex.Two] == null)
+                    Guide.ShowSignIn(1, false);
+                NetworkSessionProperties properties = new NetworkSessionProperties();
+                properties[0] = Game1.buildNum;
+                properties[1] = 2;
+                NetworkSession other = NetworkSession.Create(NetworkSessionType.SystemLink,
+                    new[] { Gamer.SignedInGamers[PlayerIndex.Two] }, 31, 2, properties);
+
+                // Join, then Search System Link: the search finds the game and the held Enter
+                // joins it.
+                game.Press(Keys.Enter);
+                game.Press(Keys.Down);
+                game.Press(Keys.Enter);
+
+                NetworkSession joined = Game1.netCode.networkSession;
+                Assert.True(Game1.lobbyMenu.inLobby);
+                Assert.False(joined.IsHost);
+                Assert.Equal(new[] { "Player2", "Player1" }, joined.AllGamers.Select(g => g.Gamertag));
+
+                other.LocalGamers[0].IsReady = true;
+                game.Press(Keys.Enter);
+                other.StartGame();
+                game.Step(16, 2);
+                Assert.Equal(Game1.GameType.Game, Game1.gametype);
+                Assert.Equal(2, Game1.gamePlay.localPlayers[0].gameMode);
+                other.Dispose();
+            });
+        }
     }
 }
