@@ -10,11 +10,11 @@ using Microsoft.Xna.Framework.GamerServices;
 
 namespace Microsoft.Xna.Framework.Net
 {
-    public enum NetworkSessionType { Local, SystemLink, PlayerMatch, Ranked }
+    public enum NetworkSessionType { SystemLink, PlayerMatch }
 
-    public enum NetworkSessionState { Creating, Lobby, Playing, Ended }
+    public enum NetworkSessionState { Lobby, Playing, Ended }
 
-    public enum SendDataOptions { None, Reliable, InOrder, ReliableInOrder, Chat }
+    public enum SendDataOptions { ReliableInOrder }
 
     public class GamerCollection<T> : ReadOnlyCollection<T> where T : NetworkGamer
     {
@@ -35,11 +35,6 @@ namespace Microsoft.Xna.Framework.Net
         {
             get { return slots[index]; }
             set { slots[index] = value; }
-        }
-
-        public int Count
-        {
-            get { return slots.Length; }
         }
 
         internal bool Matches(NetworkSessionProperties search)
@@ -133,12 +128,7 @@ namespace Microsoft.Xna.Framework.Net
         public bool IsReady
         {
             get { return slot.IsReady; }
-            set
-            {
-                if (!IsLocal)
-                    throw new InvalidOperationException("Only a local gamer can change its ready state.");
-                slot.IsReady = value;
-            }
+            set { slot.IsReady = value; }
         }
     }
 
@@ -428,8 +418,6 @@ namespace Microsoft.Xna.Framework.Net
 
         public void StartGame()
         {
-            if (!IsHost)
-                throw new InvalidOperationException("Only the host can start the game.");
             shared.State = NetworkSessionState.Playing;
             foreach (NetworkSession view in shared.Views)
                 view.Queue(() => { if (view.GameStarted != null) view.GameStarted(view, new GameStartedEventArgs()); });
@@ -440,8 +428,6 @@ namespace Microsoft.Xna.Framework.Net
         /// </summary>
         public void EndGame()
         {
-            if (!IsHost)
-                throw new InvalidOperationException("Only the host can end the game.");
             shared.State = NetworkSessionState.Lobby;
             foreach (GamerSlot slot in shared.Slots)
                 slot.IsReady = false;

@@ -198,11 +198,19 @@ namespace BattleCubes.Tests
             ResetToTitle(game);
             Guide.SimulateTrialMode = trial;
             game.Press(Keys.Enter);
-            game.Press(Keys.Down);
-            game.Press(Keys.Enter);
-            game.Press(Keys.Down);
-            game.Press(Keys.Enter);
+            Choose(game, 1);
+            Choose(game, 1);
             game.Frame();
+        }
+
+        /// <summary>
+        /// Moves down from the first entry of the menu shown to the given one and picks it.
+        /// </summary>
+        public static void Choose(TestGame game, int entry)
+        {
+            for (int i = 0; i < entry; i++)
+                game.Press(Keys.Down);
+            game.Press(Keys.Enter);
         }
 
         /// <summary>

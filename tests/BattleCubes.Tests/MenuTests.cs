@@ -76,13 +76,9 @@ namespace BattleCubes.Tests
                 GameHost.ResetToTitle(game);
                 game.Press(Keys.Enter);
                 bool inverted = Game1.playerOneStats.Inverted;
-                game.Press(Keys.Down);
-                game.Press(Keys.Down);
+                GameHost.Choose(game, 2);
                 game.Press(Keys.Enter);
-                game.Press(Keys.Enter);
-                game.Press(Keys.Down);
-                game.Press(Keys.Down);
-                game.Press(Keys.Enter);
+                GameHost.Choose(game, 2);
 
                 Assert.Equal(!inverted, Game1.playerOneStats.Inverted);
                 Assert.Equal((!inverted).ToString(), File.ReadAllLines(GameHost.SaveFile("Player1"))[3]);
@@ -99,9 +95,8 @@ namespace BattleCubes.Tests
             {
                 GameHost.ResetToTitle(game);
                 game.Press(Keys.Enter);
-                game.Press(Keys.Enter);
-                game.Press(Keys.Down);
-                game.Press(Keys.Enter);
+                GameHost.Choose(game, 0);
+                GameHost.Choose(game, 1);
 
                 Assert.Equal(Game1.GameType.Lobby, Game1.gametype);
                 Assert.Empty(Game1.netCode.availableSessions);
@@ -129,9 +124,8 @@ namespace BattleCubes.Tests
 
                 // Join, then Search System Link: the search finds the game and the held Enter
                 // joins it.
-                game.Press(Keys.Enter);
-                game.Press(Keys.Down);
-                game.Press(Keys.Enter);
+                GameHost.Choose(game, 0);
+                GameHost.Choose(game, 1);
 
                 NetworkSession joined = Game1.netCode.networkSession;
                 Assert.True(Game1.lobbyMenu.inLobby);

@@ -39,10 +39,7 @@ namespace BattleCubes.Tests
             {
                 GameHost.ResetToTitle(game);
                 game.Press(Keys.Enter);
-                game.Press(Keys.Down);
-                game.Press(Keys.Down);
-                game.Press(Keys.Down);
-                game.Press(Keys.Enter);
+                GameHost.Choose(game, 3);
                 Assert.Equal("Stats", Game1.mainMenu.topMenu);
                 game.Frame();
                 Color[] screen = game.Screenshot();
