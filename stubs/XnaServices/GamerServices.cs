@@ -53,10 +53,21 @@ namespace Microsoft.Xna.Framework.GamerServices
         }
     }
 
+    /// <summary>
+    /// Every stand-in profile has a LIVE membership and may buy; online sessions also need the
+    /// full game, so a trial stays off LIVE.
+    /// </summary>
     public class GamerPrivileges
     {
-        public bool AllowOnlineSessions { get; internal set; }
-        public bool AllowPurchaseContent { get; internal set; }
+        public bool AllowOnlineSessions
+        {
+            get { return !Guide.IsTrialMode; }
+        }
+
+        public bool AllowPurchaseContent
+        {
+            get { return true; }
+        }
     }
 
     public class SignedInGamer : Gamer
@@ -73,7 +84,7 @@ namespace Microsoft.Xna.Framework.GamerServices
             IsGuest = isGuest;
             Gamertag = "Player" + ((int)index + 1);
             IsSignedInToLive = true;
-            Privileges = new GamerPrivileges { AllowOnlineSessions = true, AllowPurchaseContent = true };
+            Privileges = new GamerPrivileges();
         }
 
         public PlayerIndex PlayerIndex { get; private set; }

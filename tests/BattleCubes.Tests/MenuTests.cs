@@ -141,5 +141,27 @@ namespace BattleCubes.Tests
                 other.Dispose();
             });
         }
+
+        [Fact]
+        public void HostingOnXboxLiveNeedsTheFullGame()
+        {
+            GameHost.Run(game =>
+            {
+                GameHost.ResetToTitle(game);
+                game.Press(Keys.Enter);
+                GameHost.Choose(game, 1);
+                GameHost.Choose(game, 0);
+                Assert.Null(Game1.netCode.networkSession);
+                Assert.Equal(Game1.GameType.Menu, Game1.gametype);
+
+                GameHost.ResetToTitle(game);
+                Guide.SimulateTrialMode = false;
+                game.Press(Keys.Enter);
+                GameHost.Choose(game, 1);
+                GameHost.Choose(game, 0);
+                Assert.Equal(NetworkSessionType.PlayerMatch, Game1.netCode.networkSession.SessionType);
+                Assert.Equal(Game1.GameType.Lobby, Game1.gametype);
+            });
+        }
     }
 }
