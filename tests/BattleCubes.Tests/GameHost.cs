@@ -190,14 +190,22 @@ namespace BattleCubes.Tests
         }
 
         /// <summary>
-        /// Title, Enter to start as Player1, Host, Host System Link: the lobby of a new session,
-        /// hosted in trial or, by the test's own call, as the full version.
+        /// Title, then Enter to start as Player1: the main menu, in trial or, by the test's own
+        /// call, as the full version.
         /// </summary>
-        public static void HostSystemLink(TestGame game, bool trial = true)
+        public static void MainMenu(TestGame game, bool trial = true)
         {
             ResetToTitle(game);
             Guide.SimulateTrialMode = trial;
             game.Press(Keys.Enter);
+        }
+
+        /// <summary>
+        /// Main menu, Host, Host System Link: the lobby of a new session.
+        /// </summary>
+        public static void HostSystemLink(TestGame game, bool trial = true)
+        {
+            MainMenu(game, trial);
             Choose(game, 1);
             Choose(game, 1);
             game.Frame();

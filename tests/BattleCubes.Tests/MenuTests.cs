@@ -73,8 +73,7 @@ namespace BattleCubes.Tests
         {
             GameHost.Run(game =>
             {
-                GameHost.ResetToTitle(game);
-                game.Press(Keys.Enter);
+                GameHost.MainMenu(game);
                 bool inverted = Game1.playerOneStats.Inverted;
                 GameHost.Choose(game, 2);
                 game.Press(Keys.Enter);
@@ -93,8 +92,7 @@ namespace BattleCubes.Tests
         {
             GameHost.Run(game =>
             {
-                GameHost.ResetToTitle(game);
-                game.Press(Keys.Enter);
+                GameHost.MainMenu(game);
                 GameHost.Choose(game, 0);
                 GameHost.Choose(game, 1);
 
@@ -111,8 +109,7 @@ namespace BattleCubes.Tests
         {
             GameHost.Run(game =>
             {
-                GameHost.ResetToTitle(game);
-                game.Press(Keys.Enter);
+                GameHost.MainMenu(game);
                 // Another machine hosts the shooting range for this build.
                 if (Gamer.SignedInGamers[PlayerIndex.Two] == null)
                     Guide.ShowSignIn(1, false);
@@ -147,16 +144,13 @@ namespace BattleCubes.Tests
         {
             GameHost.Run(game =>
             {
-                GameHost.ResetToTitle(game);
-                game.Press(Keys.Enter);
+                GameHost.MainMenu(game);
                 GameHost.Choose(game, 1);
                 GameHost.Choose(game, 0);
                 Assert.Null(Game1.netCode.networkSession);
                 Assert.Equal(Game1.GameType.Menu, Game1.gametype);
 
-                GameHost.ResetToTitle(game);
-                Guide.SimulateTrialMode = false;
-                game.Press(Keys.Enter);
+                GameHost.MainMenu(game, false);
                 GameHost.Choose(game, 1);
                 GameHost.Choose(game, 0);
                 Assert.Equal(NetworkSessionType.PlayerMatch, Game1.netCode.networkSession.SessionType);

@@ -37,8 +37,7 @@ namespace BattleCubes.Tests
         {
             GameHost.Run(game =>
             {
-                GameHost.ResetToTitle(game);
-                game.Press(Keys.Enter);
+                GameHost.MainMenu(game);
                 GameHost.Choose(game, 3);
                 Assert.Equal("Stats", Game1.mainMenu.topMenu);
                 game.Frame();
