@@ -37,9 +37,16 @@ namespace BattleCubes.Tests
         /// </summary>
         void PumpEvents()
         {
-            object platform = typeof(Game).GetField("Platform", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(this);
-            platform.GetType().GetMethod("SdlRunLoop", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(platform, null);
+            if (pumpEvents == null)
+            {
+                object platform = typeof(Game).GetField("Platform", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(this);
+                pumpEvents = (Action)platform.GetType().GetMethod("SdlRunLoop", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .CreateDelegate(typeof(Action), platform);
+            }
+            pumpEvents();
         }
+
+        Action pumpEvents;
 
         public void Step(int milliseconds = 16, int count = 1)
         {
