@@ -138,13 +138,16 @@ namespace ContentBuilder
 
         /// <summary>
         /// SongReader: the Ogg Vorbis file beside the .xnb, then its duration as an Int32 object.
-        /// The silent .ogg is committed with the content sources.
+        /// The silent .ogg is committed with the content sources; it is copied only when the output
+        /// lacks it or differs, so a running game that holds it open does not fail the build.
         /// </summary>
         static void Song(string asset)
         {
             string ogg = asset + ".ogg";
-            Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(output, ogg)));
-            File.Copy(Path.Combine(source, ogg), Path.Combine(output, ogg), true);
+            string from = Path.Combine(source, ogg), to = Path.Combine(output, ogg);
+            Directory.CreateDirectory(Path.GetDirectoryName(to));
+            if (!File.Exists(to) || !File.ReadAllBytes(to).AsSpan().SequenceEqual(File.ReadAllBytes(from)))
+                File.Copy(from, to, true);
             Xnb.Write(Target(asset), new[] { Xnb.Reader("SongReader"), Xnb.Reader("Int32Reader") }, w =>
             {
                 w.Write7BitEncodedInt(1);
