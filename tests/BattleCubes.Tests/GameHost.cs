@@ -219,6 +219,19 @@ namespace BattleCubes.Tests
         }
 
         /// <summary>
+        /// A second profile on pad two joins the lobby and readies, as its Start presses would.
+        /// </summary>
+        public static void AddPlayerTwo(TestGame game)
+        {
+            if (Gamer.SignedInGamers[PlayerIndex.Two] == null)
+                Guide.ShowSignIn(1, false);
+            Controller.playerTwo = PlayerIndex.Two;
+            Game1.netCode.networkSession.AddLocalGamer(Gamer.SignedInGamers[PlayerIndex.Two]);
+            game.Step();
+            Game1.netCode.networkSession.LocalGamers[1].IsReady = true;
+        }
+
+        /// <summary>
         /// Moves down from the first entry of the menu shown to the given one and picks it.
         /// </summary>
         public static void Choose(TestGame game, int entry)

@@ -97,15 +97,8 @@ namespace BattleCubes.Tests
                 game.Frame();
                 AssertRoundDrawn(game.Screenshot(), 0, Width);
 
-                // A second profile on pad two joins the lobby and readies, as its Start presses
-                // would.
                 GameHost.HostSystemLink(game);
-                if (Gamer.SignedInGamers[PlayerIndex.Two] == null)
-                    Guide.ShowSignIn(1, false);
-                Controller.playerTwo = PlayerIndex.Two;
-                Game1.netCode.networkSession.AddLocalGamer(Gamer.SignedInGamers[PlayerIndex.Two]);
-                game.Step();
-                Game1.netCode.networkSession.LocalGamers[1].IsReady = true;
+                GameHost.AddPlayerTwo(game);
                 GameHost.StartRound(game);
                 Assert.Equal(2, Game1.gamePlay.localPlayers.Count);
                 game.Step(999, 21);

@@ -58,6 +58,65 @@ namespace BattleCubes.Tests
         }
 
         [Fact]
+        public void PauseSettingsChangeOnceAPressAndLeaveToThePauseMenuFromWhichTheRoundResumes()
+        {
+            GameHost.Run(game =>
+            {
+                LocalPlayer player = StartedRound(game, true);
+                bool inverted = Game1.playerOneStats.Inverted;
+                float sensitivity = Game1.playerOneStats.Sensitivity;
+
+                game.Press(Keys.Escape);
+                GameHost.Choose(game, 1);
+                game.Press(Keys.Enter);
+                Assert.Equal(!inverted, Game1.playerOneStats.Inverted);
+                GameHost.Choose(game, 1);
+                Assert.Equal(Math.Round(sensitivity + 0.1f, 1), Game1.playerOneStats.Sensitivity, 3);
+
+                // Escape leaves for the pause menu, on Settings; Enter opens it again.
+                game.Press(Keys.Escape);
+                game.Press(Keys.Enter);
+                Assert.Equal(!inverted, Game1.playerOneStats.Inverted);
+
+                // Back, then Resume: the held Enter stays on the pause menu.
+                GameHost.Choose(game, 2);
+                game.Press(Keys.Up);
+                game.Press(Keys.Enter);
+                player.cameraPosition = new Vector3(0, 0, 0);
+                player.cameraRotation = Vector3.Zero;
+                Walk(game, 9);
+                Assert.Equal(3f, player.cameraPosition.Z, 1);
+            });
+        }
+
+        [Fact]
+        public void AShotOfPlayerTwosAtATargetReachesPlayerOnesTargetsAndTheRestOfThePacketToo()
+        {
+            GameHost.Run(game =>
+            {
+                GameHost.HostSystemLink(game);
+                GameHost.AddPlayerTwo(game);
+                GameHost.StartRound(game);
+                game.Step(999, 21);
+                LocalPlayer one = Game1.gamePlay.localPlayers[0];
+                LocalPlayer two = Game1.gamePlay.localPlayers[1];
+
+                // As the rifle records a hit on target 3 and the shot it fired.
+                two.gamertagHit = "3";
+                two.bulletDamage = 30;
+                two.hasFiredBullet = true;
+                two.bulletPos = new Vector3(10, 0, 20);
+                two.bulletDir = Vector3.Forward;
+                int bullets = one.bullets.Count;
+                game.Step(16, 2);
+
+                Assert.Equal(70, one.bots.Single(b => b.id == "3").Health);
+                Assert.Equal(bullets + 1, one.bullets.Count);
+                Assert.Equal(new Vector3(10, 0, 15), one.bullets.Last().BPos);
+            });
+        }
+
+        [Fact]
         public void WalkingOverARiflePickupGivesTheRifle()
         {
             GameHost.Run(game =>

@@ -231,6 +231,7 @@ namespace BattleCubes.Gameplay
             bullets.Clear();
             Thread t1 = new Thread(AddCollisionModels);
             t1.Start();
+            t1.Join();
 
             #endregion
 
@@ -814,7 +815,10 @@ namespace BattleCubes.Gameplay
                 #region Sound Count
 
                 if (soundEffectList.Count > 50)
+                {
+                    soundEffectList[0].Dispose();
                     soundEffectList.RemoveAt(0);
+                }
 
                 #endregion
 
@@ -989,7 +993,7 @@ namespace BattleCubes.Gameplay
 
                     if (topMenu == "")
                     {
-                        if (keyState.IsKeyDown(Keys.Enter) || gamePad.IsButtonDown(Buttons.A) && pauseCanMove)
+                        if ((keyState.IsKeyDown(Keys.Enter) || gamePad.IsButtonDown(Buttons.A)) && pauseCanMove)
                         {
                             pauseCanMove = false;
 
@@ -1045,7 +1049,7 @@ namespace BattleCubes.Gameplay
                         // Invert
 
                         if ((keyState.IsKeyDown(Keys.Enter) || gamePad.Buttons.A == ButtonState.Pressed)
-                            && selectedMenuObject == 0 && !pauseCanMove)
+                            && selectedMenuObject == 0 && pauseCanMove)
                         {
                             if (ps.Inverted)
                             {
@@ -1066,7 +1070,7 @@ namespace BattleCubes.Gameplay
                         // Sensitivity
 
                         if ((keyState.IsKeyDown(Keys.Enter) || gamePad.Buttons.A == ButtonState.Pressed)
-                            && selectedMenuObject == 1 && !pauseCanMove)
+                            && selectedMenuObject == 1 && pauseCanMove)
                         {
                             ps.Sensitivity += 0.1f;
                             if (ps.Sensitivity > 2.0f) ps.Sensitivity = 0.1f;
@@ -1093,7 +1097,7 @@ namespace BattleCubes.Gameplay
                         if (keyState.IsKeyUp(Keys.Enter) && gamePad.Buttons.A == ButtonState.Released) pauseCanMove = true;
 
                         if ((keyState.IsKeyDown(Keys.Escape) || gamePad.Buttons.B == ButtonState.Pressed)
-                            && !pauseCanMove)
+                            && pauseCanMove)
                         {
                             ps.Save();
                             topMenu = "";
@@ -1101,6 +1105,7 @@ namespace BattleCubes.Gameplay
                             menuObjects = menuObjects_Pause;
                             Game1.menuItemSelect.Play();
                             pauseCanMove = false;
+                            canPause = false;
                         }
                     }
                 }
@@ -1856,6 +1861,7 @@ namespace BattleCubes.Gameplay
             gd.RasterizerState = rs;
             Game1.skybox.Draw(view, proj, playerCameraPos);
             gd.RasterizerState = originalState;
+            rs.Dispose();
 
             #endregion
         }
@@ -2387,7 +2393,7 @@ namespace BattleCubes.Gameplay
                 {
                     packetWriter.Write(true);
                     packetWriter.Write(deadBotID);
-                    deadBotID = "0";
+                    deadBotID = "";
                 }
                 else
                 {
@@ -2536,6 +2542,7 @@ namespace BattleCubes.Gameplay
                         {
                             string id = packetReader.ReadString();
                             int damage = packetReader.ReadInt32();
+                            packetReader.ReadString();
 
                             foreach (Player bot in bots)
                             {

@@ -186,7 +186,7 @@ namespace BattleCubes.Gameplay.Weapons
                     else if (weaponOffset.X > 0) weaponOffset.X -= 0.005f;
 
                     if (weaponOffset.Y > -0.55f) weaponOffset.Y -= 0.005f;
-                    else if (weaponOffset.X < -0.55f) weaponOffset.Y += 0.005f;
+                    else if (weaponOffset.Y < -0.55f) weaponOffset.Y += 0.005f;
                 }
                 else
                 {
@@ -278,7 +278,7 @@ namespace BattleCubes.Gameplay.Weapons
             }
             else GamePad.SetVibration(playerIndex, 0, 0);
             if (weaponOffset.Z > -0.7f) weaponOffset.Z -= 0.02f;
-            if (weaponRot.X >= 0) weaponRot.X -= 0.02f;
+            if (weaponRot.X > 0) weaponRot.X -= 0.02f;
         }
         /// <summary>
         /// Hitscan along the camera's forward direction from eye height. In mode 1 it tests network

@@ -229,7 +229,7 @@ namespace BattleCubes.Gameplay.Weapons
                     if (weaponOffset.Y > -0.55f)
                         weaponOffset.Y -= 0.005f;
                     else
-                        if (weaponOffset.X < -0.55)
+                        if (weaponOffset.Y < -0.55)
                             weaponOffset.Y += 0.005f;
 
 
@@ -363,7 +363,7 @@ namespace BattleCubes.Gameplay.Weapons
             if (weaponOffset.Z > -1.1f)
                 weaponOffset.Z -= 0.02f;
 
-            if (weaponRot.X >= 0f)
+            if (weaponRot.X > 0f)
                 weaponRot.X -= 0.02f;
         }
 
