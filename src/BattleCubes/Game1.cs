@@ -167,6 +167,8 @@ namespace BattleCubes
             graphics.PreferredBackBufferWidth = 1920;
             graphics.PreferredBackBufferHeight = 1080;
             graphics.IsFullScreen = true;
+            // Without vertical sync the frame rate rests on the fixed time step alone.
+            graphics.SynchronizeWithVerticalRetrace = false;
             // Applying now lets the viewport read below report the new size, so the aspect ratio
             // is 1920 / 1080, about 1.78, when full screen is granted.
             graphics.ApplyChanges();
@@ -178,8 +180,6 @@ namespace BattleCubes
             Window.Title = "Battle Cubes";
             IsMouseVisible = false;
             IsFixedTimeStep = true;
-            // Without vertical sync the frame rate rests on the fixed time step alone.
-            graphics.SynchronizeWithVerticalRetrace = false;
 
             // Integer halves, so an odd width or height is rounded down, for example 1920 by 1080
             // gives 960, 540.
