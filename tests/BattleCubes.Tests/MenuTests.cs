@@ -119,10 +119,11 @@ namespace BattleCubes.Tests
                 NetworkSession other = NetworkSession.Create(NetworkSessionType.SystemLink,
                     new[] { Gamer.SignedInGamers[PlayerIndex.Two] }, 31, 2, properties);
 
-                // Join, then Search System Link: the search finds the game and the held Enter
+                // Join, then Search System Link: the search finds the game and a fresh Enter
                 // joins it.
                 GameHost.Choose(game, 0);
                 GameHost.Choose(game, 1);
+                game.Press(Keys.Enter);
 
                 NetworkSession joined = Game1.netCode.networkSession;
                 Assert.True(Game1.lobbyMenu.inLobby);

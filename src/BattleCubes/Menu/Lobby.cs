@@ -83,8 +83,9 @@ namespace BattleCubes.Menu
             {
                 tempPad = GamePad.GetState(pN);
                 // Any pad other than player one that presses Start is offered a seat as the second
-                // local player. This only happens while no second player has joined online yet.
-                if (pN != Controller.playerOne && Game1.mainMenu.playerTwoOnline == false)
+                // local player. This only happens while no second player has joined online yet,
+                // and once there is a session to seat them in.
+                if (pN != Controller.playerOne && Game1.mainMenu.playerTwoOnline == false && Game1.netCode.networkSession != null)
                 {
                     if (tempPad.Buttons.Start == ButtonState.Pressed)
                     {
@@ -246,10 +247,10 @@ namespace BattleCubes.Menu
                             {
                                 if (!Guide.IsVisible)
                                 {
-                                    // Continue is only armed once Enter and A are not both held in
+                                    // Continue is only armed once neither Enter nor A is held in
                                     // a frame, and that frame returns early. So the press that
                                     // opened this screen cannot join a session straight away.
-                                    if (((keyState.IsKeyDown(Keys.Enter) && gamePad.IsButtonDown(Buttons.A))) == false && canJoin == false)
+                                    if (((keyState.IsKeyDown(Keys.Enter) || gamePad.IsButtonDown(Buttons.A))) == false && canJoin == false)
                                     {
                                         canJoin = true;
                                         return;
@@ -303,10 +304,10 @@ namespace BattleCubes.Menu
                             {
                                 if (!Guide.IsVisible)
                                 {
-                                    // Continue is only armed once Enter and A are not both held in
+                                    // Continue is only armed once neither Enter nor A is held in
                                     // a frame, and that frame returns early. So the press that
                                     // opened this screen cannot join a session straight away.
-                                    if (((keyState.IsKeyDown(Keys.Enter) && gamePad.IsButtonDown(Buttons.A))) == false && canJoin == false)
+                                    if (((keyState.IsKeyDown(Keys.Enter) || gamePad.IsButtonDown(Buttons.A))) == false && canJoin == false)
                                     {
                                         canJoin = true;
                                         return;
@@ -432,15 +433,15 @@ namespace BattleCubes.Menu
                 {
                     GamePadState gamePad2 = GamePad.GetState(Controller.playerTwo);
                     // The gamer for player two is found by gamertag. It falls back to entry 0 when
-                    // only one local gamer is in the session.
+                    // only one local gamer is in the session, which is player one's.
                     LocalNetworkGamer gamer2 = Game1.netCode.networkSession.LocalGamers[0];
                     if (gamer2.Gamertag != Gamer.SignedInGamers[Controller.playerTwo].Gamertag && Game1.netCode.networkSession.LocalGamers.Count > 1)
                     {
                         gamer2 = Game1.netCode.networkSession.LocalGamers[1];
                     }
                     // Player two's ready toggle works the same way as player one's, but with its
-                    // own canReady2 latch and its own pad.
-                    if (gamePad2.Buttons.Start == ButtonState.Pressed && canReady2)
+                    // own canReady2 latch and its own pad, and only on player two's own gamer.
+                    if (gamePad2.Buttons.Start == ButtonState.Pressed && canReady2 && gamer2.Gamertag == Gamer.SignedInGamers[Controller.playerTwo].Gamertag)
                     {
                         if (gamer2.IsReady == false)
                         {

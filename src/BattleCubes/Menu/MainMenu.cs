@@ -201,13 +201,14 @@ namespace BattleCubes.Menu
                     if (Controller.playerOne != Controller.playerTwo)
                     {
                         // Player two's stats load once, the first time a distinct second signed-in
-                        // gamer is seen.
+                        // gamer is seen; with no second player they load again for the next one.
                         if (!updatedP2Stats)
                         {
                             Game1.playerTwoStats.Init(Gamer.SignedInGamers[Controller.playerTwo]);
                             updatedP2Stats = true;
                         }
                     }
+                    else updatedP2Stats = false;
                 }
 
                 // Caps the counter once it passes 500 by dropping it back to 40. That is still
@@ -332,6 +333,7 @@ namespace BattleCubes.Menu
                         return;
                     }
 
+                    Controller.playerOne = Controller.playerTwo = PlayerIndex.One;
                     menuStart = true;
                     menuObjects = menuObjects_Main;
                     topMenu = "";
@@ -690,8 +692,9 @@ namespace BattleCubes.Menu
                                 }
 
                                 // The System Link session is created before the lobby opens as
-                                // host.
+                                // host; without one the lobby does not open.
                                 Game1.netCode.CreateSessionSystemLink();
+                                if (Game1.netCode.networkSession == null) return;
                                 Game1.lobbyMenu.Initialize(true, "Host System Link", true);
                                 Game1.gametype = Game1.GameType.Lobby;
                             }
@@ -752,8 +755,10 @@ namespace BattleCubes.Menu
                                     return;
                                 }
 
-                                // The Live session is created before the lobby opens as host.
+                                // The Live session is created before the lobby opens as host;
+                                // without one the lobby does not open.
                                 Game1.netCode.CreateSessionLIVE();
+                                if (Game1.netCode.networkSession == null) return;
                                 Game1.lobbyMenu.Initialize(true, "Host Xbox Live", true);
                                 Game1.gametype = Game1.GameType.Lobby;
                             }

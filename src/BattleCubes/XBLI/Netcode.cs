@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Net;
@@ -32,9 +33,10 @@ namespace BattleCubes.XBLI
         public void SignedInGamer_SignedOut(object sender, SignedOutEventArgs e)
         {
             // Signing out drops the game back to the splash screen and resets the main menu start
-            // flag.
+            // flag and player two, so the next start seats the players again.
             Game1.gametype = Game1.GameType.Splash;
             Game1.mainMenu.menuStart = false;
+            Game1.mainMenu.playerTwoOnline = false;
         }
 
         public void InviteAccepted(object sender, InviteAcceptedEventArgs e)
@@ -69,7 +71,7 @@ namespace BattleCubes.XBLI
 
                 playableGamers.Clear();
                 // SignedInGamers is indexed by controller; if that controller has no signed-in
-                // gamer the exception is swallowed by the catch below.
+                // gamer the exception is caught below.
                 playableGamers.Add(Gamer.SignedInGamers[Controller.playerOne]);
                 if (Controller.playerOne != Controller.playerTwo)
                     playableGamers.Add(Gamer.SignedInGamers[Controller.playerTwo]);
@@ -103,7 +105,10 @@ namespace BattleCubes.XBLI
             }
             catch
             {
-
+                // The caller finds no session and stays on its menu; the player is told why.
+                List<string> lstButtons = new List<string>();
+                lstButtons.Add("Okay");
+                Guide.BeginShowMessageBox("Notice", "Unable to create the session.", lstButtons, 0, MessageBoxIcon.Alert, null, null);
             }
         }
 
@@ -143,7 +148,10 @@ namespace BattleCubes.XBLI
             }
             catch
             {
-
+                // The caller finds no session and stays on its menu; the player is told why.
+                List<string> lstButtons = new List<string>();
+                lstButtons.Add("Okay");
+                Guide.BeginShowMessageBox("Notice", "Unable to create the session.", lstButtons, 0, MessageBoxIcon.Alert, null, null);
             }
         }
 
@@ -197,7 +205,8 @@ namespace BattleCubes.XBLI
                 {
                     GamerProfile myProfile = e.Gamer.GetProfile();
 
-                    gPicture = Texture2D.FromStream(Game1.graphics.GraphicsDevice, myProfile.GetGamerPicture());
+                    using (Stream picture = myProfile.GetGamerPicture())
+                        gPicture = Texture2D.FromStream(Game1.graphics.GraphicsDevice, picture);
                 }
                 catch
                 { }
