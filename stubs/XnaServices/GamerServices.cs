@@ -1,6 +1,7 @@
 // Stand-in for XNA 4.0's Microsoft.Xna.Framework.GamerServices: Xbox LIVE sign-in, profiles and
-// the Guide. There is no LIVE and no Guide pane here: sign-in is immediate and local, the
-// marketplace never sells (the game stays in trial), and message boxes print to standard output.
+// the Guide. There is no LIVE and no Guide pane here: sign-in is immediate and local, sign-out is
+// a test's own call, the marketplace never sells (the game stays in trial), and message boxes
+// print to standard output.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -73,10 +74,7 @@ namespace Microsoft.Xna.Framework.GamerServices
     public class SignedInGamer : Gamer
     {
         public static event EventHandler<SignedInEventArgs> SignedIn;
-        // Nothing signs a profile out here; the event is kept for the game's handler.
-#pragma warning disable 0067
         public static event EventHandler<SignedOutEventArgs> SignedOut;
-#pragma warning restore 0067
 
         internal SignedInGamer(PlayerIndex index, bool isGuest)
         {
@@ -96,6 +94,12 @@ namespace Microsoft.Xna.Framework.GamerServices
         {
             if (SignedIn != null)
                 SignedIn(null, new SignedInEventArgs(gamer));
+        }
+
+        internal static void RaiseSignedOut()
+        {
+            if (SignedOut != null)
+                SignedOut(null, new SignedOutEventArgs());
         }
     }
 
@@ -147,6 +151,11 @@ namespace Microsoft.Xna.Framework.GamerServices
                 }
             }
             return null;
+        }
+
+        internal void SignOut(PlayerIndex index)
+        {
+            byPad[(int)index] = null;
         }
 
         public IEnumerator<SignedInGamer> GetEnumerator()
@@ -201,6 +210,15 @@ namespace Microsoft.Xna.Framework.GamerServices
             SignedInGamer gamer = Gamer.SignedInGamers.SignInNext(isGuest);
             if (gamer != null)
                 SignedInGamer.RaiseSignedIn(gamer);
+        }
+
+        /// <summary>
+        /// Stands for a profile signed out in the Guide's pane, which only a test does here.
+        /// </summary>
+        public static void SimulateSignOut(PlayerIndex player)
+        {
+            Gamer.SignedInGamers.SignOut(player);
+            SignedInGamer.RaiseSignedOut();
         }
 
         public static void ShowMarketplace(PlayerIndex player)

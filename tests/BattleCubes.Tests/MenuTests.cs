@@ -43,6 +43,47 @@ namespace BattleCubes.Tests
                 Assert.Equal(7, Game1.playerOneStats.Kills);
                 Assert.Equal(3, Game1.playerOneStats.Deaths);
                 Assert.Equal(1.5f, Game1.playerOneStats.Sensitivity);
+
+                // An unsigned pad's Start left player one's seat on pad three: Enter seats pad
+                // one, whose profile the menu shows.
+                GameHost.ResetToTitle(game);
+                Controller.playerOne = Controller.playerTwo = PlayerIndex.Three;
+                game.Press(Keys.Enter);
+                game.Frame();
+                Assert.Equal(PlayerIndex.One, Controller.playerOne);
+                Assert.Equal(PlayerIndex.One, Controller.playerTwo);
+            });
+        }
+
+        [Fact]
+        public void PlayerTwoWhoLeavesAndTheNextWhoJoinsEachGetTheirOwnStats()
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(GameHost.SaveFile("Player2")));
+            File.WriteAllLines(GameHost.SaveFile("Player2"), new[] { "[Stats]", "11", "0", "False", "0", "0", "0", "1" });
+            File.WriteAllLines(GameHost.SaveFile("Player3"), new[] { "[Stats]", "22", "0", "False", "0", "0", "0", "1" });
+            GameHost.Run(game =>
+            {
+                GameHost.MainMenu(game);
+                while (Gamer.SignedInGamers.Count < 3)
+                    Guide.ShowSignIn(1, false);
+
+                // As Start on pad two, Back on it, then Start on pad three would.
+                Game1.mainMenu.playerTwoOnline = true;
+                Controller.playerTwo = PlayerIndex.Two;
+                game.Step();
+                Assert.Equal(11, Game1.playerTwoStats.Kills);
+                Game1.mainMenu.playerTwoOnline = false;
+                Controller.playerTwo = Controller.playerOne;
+                game.Step();
+                Game1.mainMenu.playerTwoOnline = true;
+                Controller.playerTwo = PlayerIndex.Three;
+                game.Step();
+                Assert.Equal(22, Game1.playerTwoStats.Kills);
+
+                // Player three signs out: back to the splash, with no player two.
+                Guide.SimulateSignOut(PlayerIndex.Three);
+                Assert.Equal(Game1.GameType.Splash, Game1.gametype);
+                Assert.False(Game1.mainMenu.playerTwoOnline);
             });
         }
 
