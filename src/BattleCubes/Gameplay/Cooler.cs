@@ -30,9 +30,9 @@ namespace BattleCubes.Gameplay
             get
             {
                 double now = Game1.pubGameTime.TotalGameTime.TotalSeconds;
-                double elaped = now - last;
+                double elapsed = now - last;
 
-                if (elaped >= span)
+                if (elapsed >= span)
                 {
                     // Restarts the span from now, so time beyond the span is dropped.
                     last = now;
@@ -48,12 +48,12 @@ namespace BattleCubes.Gameplay
             get
             {
                 double now = Game1.pubGameTime.TotalGameTime.TotalSeconds;
-                double elaped = now - last;
+                double elapsed = now - last;
 
-                if (elaped >= span)
+                if (elapsed >= span)
                 {
                     // Same as setting last to now; it does not carry over any overshoot.
-                    last += elaped;
+                    last += elapsed;
                     return true;
                 }
                 else

@@ -34,10 +34,10 @@ namespace BattleCubes.Gameplay.Weapons
         bool horizontal = false, isSight = false, isSightUP = false;
 
         /// <summary>
-        /// fov_temp is the camera field of view and gunFov is the one used only to draw the gun,
+        /// cameraFov is the camera field of view and gunFov is the one used only to draw the gun,
         /// both in degrees. Each frame of aiming lowers them by 3, down to 35 and 45.
         /// </summary>
-        float fov_temp = 60;
+        float cameraFov = 60;
         float gunFov = 60;
         /// <summary>
         /// elapsedMilliseconds paces shots and reloadMilliseconds paces reloads. reloadMilliseconds
@@ -45,9 +45,9 @@ namespace BattleCubes.Gameplay.Weapons
         /// </summary>
         int elapsedMilliseconds = 0, reloadMilliseconds = 1000, magazine = 30, totalAmmo = 200, maxMagazine = 30, maxAmmo = 500;
         /// <summary>
-        /// crossair set to 0 draws the "+" crosshair. Aiming sets it to 1, which hides it.
+        /// crosshair set to 0 draws the "+" crosshair. Aiming sets it to 1, which hides it.
         /// </summary>
-        int crossair = 0, weaponDamage = 10, playerI = 0;
+        int crosshair = 0, weaponDamage = 10, playerI = 0;
         PlayerIndex playerIndex;
         Model model = Game1.assaultRifleModel_FPS;
         bool fired = false;
@@ -81,12 +81,12 @@ namespace BattleCubes.Gameplay.Weapons
             reloadMilliseconds += gameTime.ElapsedGameTime.Milliseconds;
             MouseState mouseState = Mouse.GetState();
             KeyboardState keyState = Keyboard.GetState();
-            GamePadState gameState = GamePad.GetState(playerIndex);
+            GamePadState gamePadState = GamePad.GetState(playerIndex);
 
 
             // Walking sway only runs when not aiming. The isSight test stops a trigger value
             // between 0.5 and the aim threshold from swaying the gun in the middle of the zoom.
-            if (isWalking && mouseState.RightButton != ButtonState.Pressed && (gameState.Triggers.Left < 0.5f && !isSight) && !isSightUP)
+            if (isWalking && mouseState.RightButton != ButtonState.Pressed && (gamePadState.Triggers.Left < 0.5f && !isSight) && !isSightUP)
             {
                 // The gun swings X between 0.3 and 0.4 at 0.006 per frame. Y dips while X is above
                 // the midpoint 0.35 and rises below it, which gives a bobbing arc.
@@ -120,15 +120,15 @@ namespace BattleCubes.Gameplay.Weapons
             {
                 // Moves the gun toward the aim position (0, -0.55) at 0.05 per frame. Once the
                 // clamps land exactly on that point, isSightUP ends this phase.
-                if ((mouseState.RightButton == ButtonState.Pressed || gameState.Triggers.Left > 0.5f) && isSightUP == false)
+                if ((mouseState.RightButton == ButtonState.Pressed || gamePadState.Triggers.Left > 0.5f) && isSightUP == false)
                 {
                     isSight = true;
-                    crossair = 1;
+                    crosshair = 1;
 
 
-                    if (fov_temp > 35) fov_temp -= 3;
+                    if (cameraFov > 35) cameraFov -= 3;
                     if (gunFov > 45) gunFov -= 3;
-                    Game1.gamePlay.localPlayers[playerI].fov = MathHelper.ToRadians(fov_temp);
+                    Game1.gamePlay.localPlayers[playerI].fov = MathHelper.ToRadians(cameraFov);
 
                     if (weaponOffset.X >= 0) weaponOffset.X -= 0.05f;
                     if (weaponOffset.Y <= -0.6f) weaponOffset.Y += 0.05f;
@@ -140,11 +140,11 @@ namespace BattleCubes.Gameplay.Weapons
 
                     if (weaponOffset.X == 0 && weaponOffset.Y == -0.55f) isSightUP = true;
                 }
-                else if (isSightUP && isWalking == true && (mouseState.RightButton == ButtonState.Pressed || gameState.Triggers.Left > 0.5f))
+                else if (isSightUP && isWalking == true && (mouseState.RightButton == ButtonState.Pressed || gamePadState.Triggers.Left > 0.5f))
                 {
-                    if (fov_temp > 35f) fov_temp -= 3;
+                    if (cameraFov > 35f) cameraFov -= 3;
                     if (gunFov > 45) gunFov -= 3;
-                    Game1.gamePlay.localPlayers[playerI].fov = MathHelper.ToRadians(fov_temp);
+                    Game1.gamePlay.localPlayers[playerI].fov = MathHelper.ToRadians(cameraFov);
 
                     // Aimed sway while walking is smaller: X swings between -0.05 and 0.05 at
                     // 0.005 per frame, and Y moves by 0.003 per step.
@@ -174,11 +174,11 @@ namespace BattleCubes.Gameplay.Weapons
                         weaponOffset.Y = -0.5169998f;
                     }
                 }
-                else if (isSightUP && isWalking == false && (mouseState.RightButton == ButtonState.Pressed || gameState.Triggers.Left > 0.5f))
+                else if (isSightUP && isWalking == false && (mouseState.RightButton == ButtonState.Pressed || gamePadState.Triggers.Left > 0.5f))
                 {
-                    if (fov_temp > 35) fov_temp -= 3;
+                    if (cameraFov > 35) cameraFov -= 3;
                     if (gunFov > 45) gunFov -= 3;
-                    Game1.gamePlay.localPlayers[playerI].fov = MathHelper.ToRadians(fov_temp);
+                    Game1.gamePlay.localPlayers[playerI].fov = MathHelper.ToRadians(cameraFov);
 
                     // When standing still while aiming, X eases back toward 0 by 0.005 per frame.
                     // It stops within one step of 0, not exactly on it.
@@ -193,11 +193,11 @@ namespace BattleCubes.Gameplay.Weapons
                     // Not aiming: the zoom eases back out to 60 degrees and the gun returns to its
                     // rest position at 0.05 per frame. The aim flags clear only once both X and Y
                     // are clamped exactly to the rest values.
-                    if (fov_temp < 60) fov_temp += 3;
-                    if (fov_temp > 60) fov_temp = 60;
+                    if (cameraFov < 60) cameraFov += 3;
+                    if (cameraFov > 60) cameraFov = 60;
                     if (gunFov < 60) gunFov += 3;
                     if (gunFov > 60) gunFov = 60;
-                    Game1.gamePlay.localPlayers[playerI].fov = MathHelper.ToRadians(fov_temp);
+                    Game1.gamePlay.localPlayers[playerI].fov = MathHelper.ToRadians(cameraFov);
 
                     if (weaponOffset.X <= 0.4f) weaponOffset.X += 0.05f;
                     if (weaponOffset.Y >= -0.6f) weaponOffset.Y -= 0.05f;
@@ -209,18 +209,18 @@ namespace BattleCubes.Gameplay.Weapons
                     {
                         isSight = false;
                         isSightUP = false;
-                        crossair = 0;
+                        crosshair = 0;
                     }
                 }
             }
             // Firing runs before reloading. A reload started this frame therefore blocks shots
             // only from the next frame on.
-            Fire(mouseState, gameState);
-            Reload(keyState,gameState);
+            Fire(mouseState, gamePadState);
+            Reload(keyState,gamePadState);
         }
-        public void Reload(KeyboardState keyState,GamePadState gameState)
+        public void Reload(KeyboardState keyState,GamePadState gamePadState)
         {
-            if (keyState.IsKeyDown(Keys.R) || gameState.Buttons.X == ButtonState.Pressed)
+            if (keyState.IsKeyDown(Keys.R) || gamePadState.Buttons.X == ButtonState.Pressed)
             {
                 // Reloads are allowed at most once every 700 ms. During that window Fire refuses
                 // to shoot.
@@ -244,9 +244,9 @@ namespace BattleCubes.Gameplay.Weapons
                 }
             }
         }
-        public void Fire(MouseState mouseState, GamePadState gameState)
+        public void Fire(MouseState mouseState, GamePadState gamePadState)
         {
-            if (mouseState.LeftButton == ButtonState.Pressed || gameState.Triggers.Right > 0.5f)
+            if (mouseState.LeftButton == ButtonState.Pressed || gamePadState.Triggers.Right > 0.5f)
             {
                 // Every press of the trigger is ignored until 700 ms after a reload. Rumble is
                 // cleared so it does not stay on.
@@ -394,7 +394,7 @@ namespace BattleCubes.Gameplay.Weapons
             spriteBatch.Begin();
             Vector2 offset = font.MeasureString("+") / 2;
             Vector2 stringpos = new Vector2(150,100);
-            if(crossair == 0)
+            if(crosshair == 0)
             spriteBatch.DrawString(font, "+", new Vector2(gd.Viewport.Width / 2, gd.Viewport.Height / 2), Color.White, 0, offset, 1, SpriteEffects.None, 0.5f);
 
             stringpos = new Vector2(150,Game1.graphics.GraphicsDevice.Viewport.Height - 150);

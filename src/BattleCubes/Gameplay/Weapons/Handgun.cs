@@ -25,7 +25,7 @@ namespace BattleCubes.Gameplay.Weapons
         private bool isSight = false;
         private bool isSightUP = false;
 
-        private float fov_temp = 60;
+        private float cameraFov = 60;
         private float gunFov = 60;
 
         private int elapsedMilliseconds = 0;
@@ -38,7 +38,7 @@ namespace BattleCubes.Gameplay.Weapons
         private int totalAmmo = 100;
         private int maxMagazine = 15;
         private int maxAmmo = 500;
-        private int crossair = 0;
+        private int crosshair = 0;
         private int weaponDamage = 20;
         private int playerI = 0;
         private bool canFire;
@@ -71,11 +71,11 @@ namespace BattleCubes.Gameplay.Weapons
 
             MouseState mouseState = Mouse.GetState();
             KeyboardState keyState = Keyboard.GetState();
-            GamePadState gameState = GamePad.GetState(playerIndex);
+            GamePadState gamePadState = GamePad.GetState(playerIndex);
 
             // Walking sway runs only when not aiming and the sight is fully lowered.
             if (isWalking && mouseState.RightButton != ButtonState.Pressed &&
-                    gameState.Triggers.Left < 0.5f && isSight == false && isSightUP == false)
+                    gamePadState.Triggers.Left < 0.5f && isSight == false && isSightUP == false)
             {
                 if (weaponOffset.X >= 0.3f && horizontal == false)
                 {
@@ -123,20 +123,20 @@ namespace BattleCubes.Gameplay.Weapons
             {
 
 
-                if ((mouseState.RightButton == ButtonState.Pressed || gameState.Triggers.Left > 0.5f) && isSightUP == false)
+                if ((mouseState.RightButton == ButtonState.Pressed || gamePadState.Triggers.Left > 0.5f) && isSightUP == false)
                 {
                     isSight = true;
-                    crossair = 1;
+                    crosshair = 1;
 
                     // Each frame the view narrows by 3 degrees until 50 or less, so 60 reaches 48
                     // after four frames.
-                    if (fov_temp > 50)
-                        fov_temp -= 3;
+                    if (cameraFov > 50)
+                        cameraFov -= 3;
 
                     if (gunFov > 45)
                         gunFov -= 3;
 
-                    Game1.gamePlay.localPlayers[playerI].fov = MathHelper.ToRadians(fov_temp);
+                    Game1.gamePlay.localPlayers[playerI].fov = MathHelper.ToRadians(cameraFov);
 
                     if (weaponOffset.X >= 0)
                         weaponOffset.X -= 0.05f;
@@ -155,16 +155,16 @@ namespace BattleCubes.Gameplay.Weapons
                     if (weaponOffset.X == 0 && weaponOffset.Y == -0.55f)
                         isSightUP = true;
                 }
-                else if ((mouseState.RightButton == ButtonState.Pressed || gameState.Triggers.Left > 0.5f) && isSightUP == true && isWalking == true)
+                else if ((mouseState.RightButton == ButtonState.Pressed || gamePadState.Triggers.Left > 0.5f) && isSightUP == true && isWalking == true)
                 {
 
-                    if (fov_temp > 50)
-                        fov_temp -= 3;
+                    if (cameraFov > 50)
+                        cameraFov -= 3;
 
                     if (gunFov > 45)
                         gunFov -= 3;
 
-                    Game1.gamePlay.localPlayers[playerI].fov = MathHelper.ToRadians(fov_temp);
+                    Game1.gamePlay.localPlayers[playerI].fov = MathHelper.ToRadians(cameraFov);
 
                     if (weaponOffset.X >= -0.05 && horizontal == false)
                     {
@@ -208,16 +208,16 @@ namespace BattleCubes.Gameplay.Weapons
                         weaponOffset.Y = -0.5169998f;
                     }
                 }
-                else if ((isSightUP == true && isWalking == false) && (mouseState.RightButton == ButtonState.Pressed || gameState.Triggers.Left > 0.5f))
+                else if ((isSightUP == true && isWalking == false) && (mouseState.RightButton == ButtonState.Pressed || gamePadState.Triggers.Left > 0.5f))
                 {
 
-                    if (fov_temp > 50)
-                        fov_temp -= 3;
+                    if (cameraFov > 50)
+                        cameraFov -= 3;
 
                     if (gunFov > 45)
                         gunFov -= 3;
 
-                    Game1.gamePlay.localPlayers[playerI].fov = MathHelper.ToRadians(fov_temp);
+                    Game1.gamePlay.localPlayers[playerI].fov = MathHelper.ToRadians(cameraFov);
 
 
 
@@ -237,11 +237,11 @@ namespace BattleCubes.Gameplay.Weapons
                 else
                 {
 
-                    if (fov_temp < 60)
-                        fov_temp += 3;
+                    if (cameraFov < 60)
+                        cameraFov += 3;
 
-                    if (fov_temp > 60)
-                        fov_temp = 60;
+                    if (cameraFov > 60)
+                        cameraFov = 60;
 
                     if (gunFov < 60)
                         gunFov += 3;
@@ -249,7 +249,7 @@ namespace BattleCubes.Gameplay.Weapons
                     if (gunFov > 60)
                         gunFov = 60;
 
-                    Game1.gamePlay.localPlayers[playerI].fov = MathHelper.ToRadians(fov_temp);
+                    Game1.gamePlay.localPlayers[playerI].fov = MathHelper.ToRadians(cameraFov);
 
                     if (weaponOffset.X <= 0.4f)
                         weaponOffset.X += 0.05f;
@@ -269,18 +269,18 @@ namespace BattleCubes.Gameplay.Weapons
                     {
                         isSight = false;
                         isSightUP = false;
-                        crossair = 0;
+                        crosshair = 0;
                     }
                 }
             }
-            Fire(mouseState, gameState);
-            Reload(keyState, gameState);
+            Fire(mouseState, gamePadState);
+            Reload(keyState, gamePadState);
 
         }
 
-        public void Reload(KeyboardState keyState, GamePadState gameState)
+        public void Reload(KeyboardState keyState, GamePadState gamePadState)
         {
-            if (keyState.IsKeyDown(Keys.R) || gameState.Buttons.X == ButtonState.Pressed)
+            if (keyState.IsKeyDown(Keys.R) || gamePadState.Buttons.X == ButtonState.Pressed)
             {
                 // Reloads at most once every 700 ms while R or X is held.
                 if (reloadMilliseconds > 700)
@@ -307,9 +307,9 @@ namespace BattleCubes.Gameplay.Weapons
             }
         }
 
-        public void Fire(MouseState mouseState, GamePadState gameState)
+        public void Fire(MouseState mouseState, GamePadState gamePadState)
         {
-            if (mouseState.LeftButton == ButtonState.Pressed || gameState.Triggers.Right > 0.5f)
+            if (mouseState.LeftButton == ButtonState.Pressed || gamePadState.Triggers.Right > 0.5f)
             {
                 if (canFire == true)
                 {
@@ -487,7 +487,7 @@ namespace BattleCubes.Gameplay.Weapons
             Vector2 dO = new Vector2(150, 100);
 
             // The crosshair is hidden while aiming.
-            if (crossair == 0)
+            if (crosshair == 0)
                 spriteBatch.DrawString(font, "+", new Vector2(gd.Viewport.Width / 2, gd.Viewport.Height / 2),
  Color.White,
      0f,
