@@ -383,9 +383,6 @@ namespace BattleCubes
 
             // Key States //
             keyState = Keyboard.GetState();
-            // Gamepad state is read for the first player only and is not used further in this
-            // method.
-            GamePadState gamepadState = GamePad.GetState(Controller.playerOne);
 
             // Updates //
             if (gametype == GameType.Splash)

@@ -85,12 +85,9 @@ namespace BattleCubes.Gameplay
                 Game1.gamePlay.localPlayers[playerI].cameraPosition = spawn[0];
                 Game1.gamePlay.localPlayers[playerI].cameraRotation = spawn[1];
                 Game1.gamePlay.localPlayers[playerI].upwards += 10;
-                MouseState newMouseState = Mouse.GetState();
-                int xnull = (int)Game1.centerScreen.X;
-                int ynull = (int)Game1.centerScreen.Y;
                 // Re-centring the mouse stops the cursor offset from the death screen becoming a
                 // sudden turn after respawn.
-                Mouse.SetPosition(xnull, ynull);
+                Mouse.SetPosition((int)Game1.centerScreen.X, (int)Game1.centerScreen.Y);
                 Game1.gamePlay.localPlayers[playerI].selectedWeapon = 0;
 
                 // Both pads are stopped, even when only one player respawns.

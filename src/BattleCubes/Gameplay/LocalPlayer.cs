@@ -1678,10 +1678,8 @@ namespace BattleCubes.Gameplay
                     }
                 }
 
-                foreach (Player deadPlayer in deadPlayers)
+                foreach (Player player in deadPlayers)
                 {
-                    Player player = deadPlayer;
-
                     player.Draw(playerModel, playerCameraPos, cameraRotation,
                         cameraLookat,
                         (float)gd.Viewport.Width / (float)gd.Viewport.Height,
@@ -1693,9 +1691,8 @@ namespace BattleCubes.Gameplay
                         proj);
                 }
 
-                foreach (Player bot in bots)
+                foreach (Player player in bots)
                 {
-                    Player player = bot;
                     player.Draw(playerModel, playerCameraPos, cameraRotation,
                         cameraLookat,
                         (float)gd.Viewport.Width / (float)gd.Viewport.Height,
@@ -1810,10 +1807,8 @@ namespace BattleCubes.Gameplay
                     }
                 }
 
-                foreach (Player deadPlayer in deadPlayers)
+                foreach (Player player in deadPlayers)
                 {
-                    Player player = deadPlayer;
-
                     player.Draw(playerModel, playerCameraPos, cameraRotation,
                         cameraLookat,
                         (float)viewWidth / (float)viewHeight,
@@ -1825,9 +1820,8 @@ namespace BattleCubes.Gameplay
                         proj);
                 }
 
-                foreach (Player bot in bots)
+                foreach (Player player in bots)
                 {
-                    Player player = bot;
                     player.Draw(playerModel, playerCameraPos, cameraRotation,
                         cameraLookat,
                         (float)viewWidth / (float)viewHeight,
@@ -2430,8 +2424,6 @@ namespace BattleCubes.Gameplay
 
         private void ReceiveNetworkData(LocalNetworkGamer gamer, GameTime gameTime)
         {
-            Random r = new Random();
-
             #region Receive From Network
 
             while (gamer.IsDataAvailable)

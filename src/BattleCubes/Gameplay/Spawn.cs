@@ -43,8 +43,7 @@ namespace BattleCubes.Gameplay
             Random rand = new Random();
             // Each index is equally likely; the stored array itself is returned, so writing into
             // it changes the pool.
-            Vector3[] spawn = spawns[rand.Next(0, spawns.Count)];
-            return spawn;
+            return spawns[rand.Next(0, spawns.Count)];
         }
     }
 }

@@ -104,7 +104,7 @@ namespace BattleCubes.Menu
 
                                 // Controller.playerTwo must be set before AddLocalGamer, because
                                 // the signed-in gamer is looked up by that index.
-                                Controller.playerTwo = (PlayerIndex)pN;
+                                Controller.playerTwo = pN;
 
                                 Game1.netCode.networkSession.AddLocalGamer(Gamer.SignedInGamers[Controller.playerTwo]);
                                 return;
@@ -218,18 +218,16 @@ namespace BattleCubes.Menu
                                 playableGamers.Add(Gamer.SignedInGamers[Controller.playerOne]);
                                 if (Controller.playerOne != Controller.playerTwo)
                                     playableGamers.Add(Gamer.SignedInGamers[Controller.playerTwo]);
-                                IEnumerable<SignedInGamer> lastFound = playableGamers;
 
                                 nonFound = false;
                                 NetworkSessionProperties searchProperties = new NetworkSessionProperties();
                                 // Property slot 0 carries the build number, so Find only returns
                                 // sessions whose slot 0 matches this build.
                                 searchProperties[0] = Game1.buildNum;
-                                Game1.netCode.availableSessions = NetworkSession.Find(NetworkSessionType.SystemLink, lastFound, searchProperties);
+                                Game1.netCode.availableSessions = NetworkSession.Find(NetworkSessionType.SystemLink, playableGamers, searchProperties);
                                 foreach (AvailableNetworkSession session in Game1.netCode.availableSessions)
                                 {
-                                    AvailableNetworkSession availableSession = session;
-                                    availSess.Add(availableSession);
+                                    availSess.Add(session);
                                 }
                                 if (availSess.Count < 1)
                                     nonFound = true;
@@ -278,16 +276,14 @@ namespace BattleCubes.Menu
                                 playableGamers.Add(Gamer.SignedInGamers[Controller.playerOne]);
                                 if (Controller.playerOne != Controller.playerTwo)
                                     playableGamers.Add(Gamer.SignedInGamers[Controller.playerTwo]);
-                                IEnumerable<SignedInGamer> lastFound = playableGamers;
 
                                 nonFound = false;
                                 NetworkSessionProperties searchProperties = new NetworkSessionProperties();
                                 searchProperties[0] = Game1.buildNum;
-                                Game1.netCode.availableSessions = NetworkSession.Find(NetworkSessionType.PlayerMatch, lastFound, searchProperties);
+                                Game1.netCode.availableSessions = NetworkSession.Find(NetworkSessionType.PlayerMatch, playableGamers, searchProperties);
                                 foreach (AvailableNetworkSession session in Game1.netCode.availableSessions)
                                 {
-                                    AvailableNetworkSession availableSession = session;
-                                    availSess.Add(availableSession);
+                                    availSess.Add(session);
                                 }
                                 if (availSess.Count < 1)
                                     nonFound = true;
@@ -339,7 +335,7 @@ namespace BattleCubes.Menu
                 // Join can throw, for example when the session is full or has ended. On failure
                 // the list is dropped and cantjoin is set, so Draw shows "Unable to connect"
                 // instead of "No matches found".
-                Game1.netCode.networkSession = NetworkSession.Join(availSess[selectedMenuObject] as AvailableNetworkSession);
+                Game1.netCode.networkSession = NetworkSession.Join(availSess[selectedMenuObject]);
             }
             catch
             {

@@ -76,8 +76,6 @@ namespace BattleCubes.XBLI
                 if (Controller.playerOne != Controller.playerTwo)
                     playableGamers.Add(Gamer.SignedInGamers[Controller.playerTwo]);
 
-                IEnumerable<SignedInGamer> players = playableGamers;
-
                 // The gamer list is rebuilt before this check, so an existing session is left
                 // untouched and no second one is created.
                 if (networkSession != null)
@@ -98,7 +96,7 @@ namespace BattleCubes.XBLI
                 properties[0] = Game1.buildNum;
                 properties[1] = 1; //LIVE
                 // Session allows up to 31 gamers, 2 of them local.
-                networkSession = NetworkSession.Create(NetworkSessionType.PlayerMatch, players, 31, 2, properties);
+                networkSession = NetworkSession.Create(NetworkSessionType.PlayerMatch, playableGamers, 31, 2, properties);
                 networkSession.AllowHostMigration = true;
                 networkSession.AllowJoinInProgress = true;
                 HookSessionEvents();
@@ -124,8 +122,6 @@ namespace BattleCubes.XBLI
                 if (Controller.playerOne != Controller.playerTwo)
                     playableGamers.Add(Gamer.SignedInGamers[Controller.playerTwo]);
 
-                IEnumerable<SignedInGamer> players = playableGamers;
-
                 if (networkSession != null)
                     return;
 
@@ -141,7 +137,7 @@ namespace BattleCubes.XBLI
                 // Unlike LIVE, slot 1 here records trial (2) or full (1), keeping trial and full
                 // players in separate system-link matches.
                 properties[1] = (Guide.IsTrialMode) ? 2 : 1; //trial or not
-                networkSession = NetworkSession.Create(NetworkSessionType.SystemLink, players, 31, 2, properties);
+                networkSession = NetworkSession.Create(NetworkSessionType.SystemLink, playableGamers, 31, 2, properties);
                 networkSession.AllowHostMigration = true;
                 networkSession.AllowJoinInProgress = true;
                 HookSessionEvents();
