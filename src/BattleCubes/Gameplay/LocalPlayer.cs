@@ -171,7 +171,7 @@ namespace BattleCubes.Gameplay
 
         public void Initialize()
         {
-            gameMode = Game1.netCode.networkSession.SessionProperties[1].Value;
+            gameMode = Game1.netCode.networkSession.SessionProperties[(int)NetworkCode.SessionProperty.GameMode].Value;
 
             jumpInfo = 0.5f;
 

@@ -223,7 +223,7 @@ namespace BattleCubes.Menu
                                 NetworkSessionProperties searchProperties = new NetworkSessionProperties();
                                 // Property slot 0 carries the build number, so Find only returns
                                 // sessions whose slot 0 matches this build.
-                                searchProperties[0] = Game1.buildNum;
+                                searchProperties[(int)NetworkCode.SessionProperty.BuildNumber] = Game1.buildNum;
                                 Game1.netCode.availableSessions = NetworkSession.Find(NetworkSessionType.SystemLink, playableGamers, searchProperties);
                                 foreach (AvailableNetworkSession session in Game1.netCode.availableSessions)
                                 {
@@ -279,7 +279,7 @@ namespace BattleCubes.Menu
 
                                 nonFound = false;
                                 NetworkSessionProperties searchProperties = new NetworkSessionProperties();
-                                searchProperties[0] = Game1.buildNum;
+                                searchProperties[(int)NetworkCode.SessionProperty.BuildNumber] = Game1.buildNum;
                                 Game1.netCode.availableSessions = NetworkSession.Find(NetworkSessionType.PlayerMatch, playableGamers, searchProperties);
                                 foreach (AvailableNetworkSession session in Game1.netCode.availableSessions)
                                 {
@@ -486,7 +486,7 @@ namespace BattleCubes.Menu
                             // Session property slot 1 holds the game mode. Peers read it from here
                             // in Draw and in the session list, so the host's choice is shared
                             // through it.
-                            Game1.netCode.networkSession.SessionProperties[1] = gameMode;
+                            Game1.netCode.networkSession.SessionProperties[(int)NetworkCode.SessionProperty.GameMode] = gameMode;
                         }
                         else
                         {
@@ -529,7 +529,7 @@ namespace BattleCubes.Menu
                 // contains "Live".
                 text = "Max Players - " + ((mode.Contains("Live")) ? "16" : "31");
                 spriteBatch.DrawString(Font1, text, new Vector2(100, 180), Color.White);
-                text = "Mode - " + Settings.Settings.GetGameMode(Game1.netCode.networkSession.SessionProperties[1].Value);
+                text = "Mode - " + Settings.Settings.GetGameMode(Game1.netCode.networkSession.SessionProperties[(int)NetworkCode.SessionProperty.GameMode].Value);
                 spriteBatch.DrawString(Font1, text, new Vector2(100, 220), Color.White);
 
                 text = "Players in lobby";
@@ -602,7 +602,7 @@ namespace BattleCubes.Menu
                             r = 255;
                         // Each row shows the host, player count, mode from property slot 1, and
                         // the average round-trip time in milliseconds.
-                        text = availSess[i].HostGamertag + "'s Game - " + Convert.ToString(availSess[i].CurrentGamerCount) + "/16 Players (" + Settings.Settings.GetGameMode(availSess[i].SessionProperties[1].Value) + ") : Ping=" + availSess[i].QualityOfService.AverageRoundtripTime.TotalMilliseconds + "ms";
+                        text = availSess[i].HostGamertag + "'s Game - " + Convert.ToString(availSess[i].CurrentGamerCount) + "/16 Players (" + Settings.Settings.GetGameMode(availSess[i].SessionProperties[(int)NetworkCode.SessionProperty.GameMode].Value) + ") : Ping=" + availSess[i].QualityOfService.AverageRoundtripTime.TotalMilliseconds + "ms";
                         spriteBatch.DrawString(Font1, text, new Vector2(viewWidth / 2 - (Font1.MeasureString(text).X / 2), viewHeight / 2 - Font1.MeasureString(text).Y / 2 + linez), new Color(r, 255, 255, (byte)selectedText));
                         selectedText = 255;
                         linez += 50;

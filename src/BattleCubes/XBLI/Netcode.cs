@@ -93,7 +93,7 @@ namespace BattleCubes.XBLI
 
                 // Slot 0 holds the build number and slot 1 marks a LIVE match, so searches can
                 // match on them.
-                properties[0] = Game1.buildNum;
+                properties[(int)NetworkCode.SessionProperty.BuildNumber] = Game1.buildNum;
                 properties[1] = 1; //LIVE
                 // Session allows up to 31 gamers, 2 of them local.
                 networkSession = NetworkSession.Create(NetworkSessionType.PlayerMatch, playableGamers, 31, 2, properties);
@@ -133,7 +133,7 @@ namespace BattleCubes.XBLI
 
                 NetworkSessionProperties properties = new NetworkSessionProperties();
 
-                properties[0] = Game1.buildNum;
+                properties[(int)NetworkCode.SessionProperty.BuildNumber] = Game1.buildNum;
                 // Unlike LIVE, slot 1 here records trial (2) or full (1), keeping trial and full
                 // players in separate system-link matches.
                 properties[1] = (Guide.IsTrialMode) ? 2 : 1; //trial or not
