@@ -138,7 +138,7 @@ namespace BattleCubes
         public static List<Texture2D> textures;
 
         //// Firing Effects ////
-        public static Gameplay.Effects.BattleParticles battleParti;
+        public static Gameplay.Effects.BattleParticles battleParticles;
         public static Gameplay.Effects.BattleSmoke battleSmoke;
         public static Gameplay.Effects.Arena arena;
 
@@ -317,7 +317,7 @@ namespace BattleCubes
             {
                 Content.Load<Texture2D>("Resources/Particles/fire"),
             };
-            battleParti = new Gameplay.Effects.BattleParticles(GraphicsDevice);
+            battleParticles = new Gameplay.Effects.BattleParticles(GraphicsDevice);
             battleSmoke = new Gameplay.Effects.BattleSmoke(GraphicsDevice);
             arena = new Gameplay.Effects.Arena();
         }

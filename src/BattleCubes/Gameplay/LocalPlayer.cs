@@ -251,11 +251,11 @@ namespace BattleCubes.Gameplay
 
                 drops.Clear();
 
-                int l = 0;
+                int playerI = 0;
                 if (playerIndex != Controller.playerOne)
-                    l = 1;
-                inventory.addAssaultRifle(l, playerIndex);
-                inventory.addAssaultRifle(l, playerIndex);
+                    playerI = 1;
+                inventory.addAssaultRifle(playerI, playerIndex);
+                inventory.addAssaultRifle(playerI, playerIndex);
                 selectedWeapon = 1;
             }
             else if (gameMode == 3)
@@ -269,11 +269,11 @@ namespace BattleCubes.Gameplay
                 SpawnBots.waveNumber = 1;
                 intermission = true;
                 secondsToGameStart = 5;
-                int l = 0;
+                int playerI = 0;
                 if (playerIndex != Controller.playerOne)
-                    l = 1;
-                inventory.addAssaultRifle(l, playerIndex);
-                inventory.addAssaultRifle(l, playerIndex);
+                    playerI = 1;
+                inventory.addAssaultRifle(playerI, playerIndex);
+                inventory.addAssaultRifle(playerI, playerIndex);
                 selectedWeapon = 1;
             }
             else
@@ -1898,10 +1898,10 @@ namespace BattleCubes.Gameplay
                     {
                         Game1.weaponPickupSound.Play();
                         removeAssault = r;
-                        int l = 0;
+                        int playerI = 0;
                         if (playerIndex != Controller.playerOne)
-                            l = 1;
-                        inventory.addAssaultRifle(l, playerIndex);
+                            playerI = 1;
+                        inventory.addAssaultRifle(playerI, playerIndex);
                         selectedWeapon = 1; // Switch to assault rifle
                     }
                 }
@@ -1923,10 +1923,10 @@ namespace BattleCubes.Gameplay
                     {
                         Game1.weaponPickupSound.Play();
                         removeHandgun = r;
-                        int l = 0;
+                        int playerI = 0;
                         if (playerIndex != Controller.playerOne)
-                            l = 1;
-                        inventory.addHandgun(l, playerIndex);
+                            playerI = 1;
+                        inventory.addHandgun(playerI, playerIndex);
                         selectedWeapon = 2; // Switch to Handgun
                     }
                 }
@@ -2435,7 +2435,7 @@ namespace BattleCubes.Gameplay
 
                 if (sender.Gamertag != Gamer.SignedInGamers[playerIndex].Gamertag)
                 {
-                    Player t = sender.Tag as Player;
+                    Player remotePlayer = sender.Tag as Player;
 
                     if (!packetReader.ReadBoolean())
                     {
@@ -2459,17 +2459,17 @@ namespace BattleCubes.Gameplay
                         }
                     }
 
-                    t.prevPosition = t.playerPos;
-                    t.prevRotation = t.playerRot;
-                    t.currentSmoothing = 1f;
-                    t.simPosition = packetReader.ReadVector3();
-                    t.simRotation = packetReader.ReadVector3();
-                    t.Health = packetReader.ReadInt32();
-                    t.SelectedWeapon = packetReader.ReadInt32();
-                    t.Hat = packetReader.ReadInt32();
-                    t.Dead = packetReader.ReadBoolean();
-                    t.Kills = packetReader.ReadInt32();
-                    t.Deaths = packetReader.ReadInt32();
+                    remotePlayer.prevPosition = remotePlayer.playerPos;
+                    remotePlayer.prevRotation = remotePlayer.playerRot;
+                    remotePlayer.currentSmoothing = 1f;
+                    remotePlayer.simPosition = packetReader.ReadVector3();
+                    remotePlayer.simRotation = packetReader.ReadVector3();
+                    remotePlayer.Health = packetReader.ReadInt32();
+                    remotePlayer.SelectedWeapon = packetReader.ReadInt32();
+                    remotePlayer.Hat = packetReader.ReadInt32();
+                    remotePlayer.Dead = packetReader.ReadBoolean();
+                    remotePlayer.Kills = packetReader.ReadInt32();
+                    remotePlayer.Deaths = packetReader.ReadInt32();
 
                     #region Package for drops.
 
@@ -2586,19 +2586,19 @@ namespace BattleCubes.Gameplay
 
                         #endregion
 
-                        Vector3 dieRot = packetReader.ReadVector3();
+                        Vector3 deathPosition = packetReader.ReadVector3();
 
                         Player newPlayer = new Player();
-                        newPlayer.playerRot = t.playerRot;
+                        newPlayer.playerRot = remotePlayer.playerRot;
                         newPlayer.playerRot.Z = MathHelper.ToRadians(90.0f);
                         newPlayer.playerRot.Y = 0;
-                        newPlayer.playerPos = dieRot;
+                        newPlayer.playerPos = deathPosition;
                         newPlayer.playerPos.Y = -1;
-                        newPlayer.SelectedWeapon = t.SelectedWeapon;
-                        newPlayer.Hat = t.Hat;
+                        newPlayer.SelectedWeapon = remotePlayer.SelectedWeapon;
+                        newPlayer.Hat = remotePlayer.Hat;
                         deadPlayers.Add(newPlayer);
 
-                        drops.Add(newPlayer.SelectedWeapon, dieRot + new Vector3(0, 0, 5));
+                        drops.Add(newPlayer.SelectedWeapon, deathPosition + new Vector3(0, 0, 5));
                     }
 
                     if (packetReader.ReadBoolean())
@@ -2607,7 +2607,7 @@ namespace BattleCubes.Gameplay
                         Vector3 position = packetReader.ReadVector3();
                         Vector3 rotation = packetReader.ReadVector3();
 
-                        Vector3 bulletDirection = new Vector3(-8.5f * (float)Math.Sin(MathHelper.ToRadians(t.playerRot.X - 20)), 1.5f * (float)Math.Cos(MathHelper.ToRadians(t.playerRot.Y - 90 - 20)), -1.5f * (float)Math.Cos(MathHelper.ToRadians(t.playerRot.X - 10)));
+                        Vector3 bulletDirection = new Vector3(-8.5f * (float)Math.Sin(MathHelper.ToRadians(remotePlayer.playerRot.X - 20)), 1.5f * (float)Math.Cos(MathHelper.ToRadians(remotePlayer.playerRot.Y - 90 - 20)), -1.5f * (float)Math.Cos(MathHelper.ToRadians(remotePlayer.playerRot.X - 10)));
 
                         SoundEffectInstance s = Game1.assault_fire.CreateInstance();
                         AudioEmitter audioEmitter = new AudioEmitter();
@@ -2843,18 +2843,18 @@ namespace BattleCubes.Gameplay
                         // Bullets
                         if (fireBone != null)
                         {
-                            if (Game1.battleParti.particles.Count < 1)
+                            if (Game1.battleParticles.particles.Count < 1)
                             {
                                 if (fireBone.Name == "Fx_TopLeft")
                                 {
                                     Game1.arena.addShootingLight(Matrix.Invert(bones[mesh.ParentBone.Index] * world), fireBone.Transform.Translation, Matrix.CreateRotationY(collisionModels[i].Rotation.Y));
-                                    Game1.battleParti.AddParticle(Vector3.Transform(fireBone.Transform.Translation, bones[mesh.ParentBone.Index] * world), Matrix.CreateRotationY(collisionModels[i].Rotation.Y), true);
+                                    Game1.battleParticles.AddParticle(Vector3.Transform(fireBone.Transform.Translation, bones[mesh.ParentBone.Index] * world), Matrix.CreateRotationY(collisionModels[i].Rotation.Y), true);
                                     Game1.battleSmoke.AddParticle(Vector3.Transform(fireBone.Transform.Translation, bones[mesh.ParentBone.Index] * world), Matrix.CreateRotationY(collisionModels[i].Rotation.Y));
                                 }
                                 else if (fireBone.Name == "Fx_TopRight")
                                 {
                                     Game1.arena.addShootingLight(Matrix.Invert(bones[mesh.ParentBone.Index] * world), fireBone.Transform.Translation, Matrix.CreateRotationY(collisionModels[i].Rotation.Y));
-                                    Game1.battleParti.AddParticle(Vector3.Transform(fireBone.Transform.Translation, bones[mesh.ParentBone.Index] * world), Matrix.CreateRotationY(collisionModels[i].Rotation.Y), false);
+                                    Game1.battleParticles.AddParticle(Vector3.Transform(fireBone.Transform.Translation, bones[mesh.ParentBone.Index] * world), Matrix.CreateRotationY(collisionModels[i].Rotation.Y), false);
                                     Game1.battleSmoke.AddParticle(Vector3.Transform(fireBone.Transform.Translation, bones[mesh.ParentBone.Index] * world), Matrix.CreateRotationY(collisionModels[i].Rotation.Y));
                                 }
                             }

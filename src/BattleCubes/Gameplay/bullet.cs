@@ -16,7 +16,7 @@ namespace BattleCubes.Gameplay
         Vector3 bulletDir;
         Vector3 bulletPos;
         Vector3 bulletRot;
-        Model b;
+        Model bulletModel;
         int counter = 0;
         Vector3 offset;
         Matrix rotMatrix;
@@ -35,7 +35,7 @@ namespace BattleCubes.Gameplay
             // Starts one step ahead of the given position, so a bullet spawned at the muzzle has
             // already moved five units before its first update.
             bulletPos += (bulletDir * 5);
-            b = Game1.bulletModel;
+            bulletModel = Game1.bulletModel;
         }
 
         public int Counter
@@ -44,9 +44,9 @@ namespace BattleCubes.Gameplay
             set { counter = value; }
         }
 
-        public Model BulletM
+        public Model BulletModel
         {
-            get { return b; }
+            get { return bulletModel; }
         }
 
         public Vector3 BPos
@@ -75,10 +75,10 @@ namespace BattleCubes.Gameplay
         public void Draw(GameTime gameTime, Vector3 cameraPosition, Matrix view,Vector3 cameraRotation, Vector3 cameraLookat, float fov, float nearDistance, float farDistance, Matrix proj, string effectName)
         {
             // Look up a matrix for each bone in the model.
-            Matrix[] boneTransforms = new Matrix[b.Bones.Count];
-            b.CopyAbsoluteBoneTransformsTo(boneTransforms);
+            Matrix[] boneTransforms = new Matrix[bulletModel.Bones.Count];
+            bulletModel.CopyAbsoluteBoneTransformsTo(boneTransforms);
 
-            foreach (ModelMesh mesh in b.Meshes)
+            foreach (ModelMesh mesh in bulletModel.Meshes)
             {
                 foreach (Effect effect in mesh.Effects)
                 {

@@ -48,10 +48,10 @@ namespace BattleCubes.Menu
         int player1Index = 5;
         int player2Index = 5;
 
-        public void Initialize(bool ishost, string modE, bool lobby)
+        public void Initialize(bool host, string lobbyMode, bool lobby)
         {
-            isHost = ishost;
-            mode = modE;
+            isHost = host;
+            mode = lobbyMode;
 
             inLobby = lobby;
             canReady = false;
@@ -417,12 +417,12 @@ namespace BattleCubes.Menu
                         Guide.ShowGameInvite(Controller.playerOne, null);
                     else
                     {
-                        List<string> labelList1e = new List<string>();
-                        labelList1e.Add("Okay");
+                        List<string> lstButtons = new List<string>();
+                        lstButtons.Add("Okay");
 
                         string message = "You must be signed into Xbox Live in order to invite players!";
 
-                        Guide.BeginShowMessageBox("Notice", message, labelList1e, 0, MessageBoxIcon.Alert, null, null);
+                        Guide.BeginShowMessageBox("Notice", message, lstButtons, 0, MessageBoxIcon.Alert, null, null);
                     }
                 }
                 if (Controller.playerOne != Controller.playerTwo)

@@ -871,18 +871,18 @@ namespace BattleCubes.Menu
                     int heightModulator = 0;
                     for (int i = 0; i < menuObjects.Count(); i++)
                     {
-                        int colorAlpha = 0;
+                        int red = 0;
 
                         // The highlighted entry drops its red channel, which shows it in cyan, and
                         // takes the pulsing alpha.
                         if (i == selectedMenuObject)
                         {
-                            colorAlpha = 0;
+                            red = 0;
                             selectedText = logoFade;
                         }
-                        else colorAlpha = 255;
+                        else red = 255;
 
-                        spriteBatch.DrawString(Font1, menuObjects[i], new Vector2(viewWidth / 2 - Font1.MeasureString(menuObjects[i]).X / 2, viewHeight / 2 - Font1.MeasureString(menuObjects[i]).Y / 2 + heightModulator), new Color(colorAlpha, 255, 255, (byte)selectedText));
+                        spriteBatch.DrawString(Font1, menuObjects[i], new Vector2(viewWidth / 2 - Font1.MeasureString(menuObjects[i]).X / 2, viewHeight / 2 - Font1.MeasureString(menuObjects[i]).Y / 2 + heightModulator), new Color(red, 255, 255, (byte)selectedText));
                         // Entries are stacked 50 pixels apart, starting at the screen center.
                         heightModulator += 50;
                         selectedText = 255;

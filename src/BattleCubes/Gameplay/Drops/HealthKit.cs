@@ -24,10 +24,10 @@ namespace BattleCubes.Gameplay.Drops
         //Bounding Sphere
         BoundingSphere bs = new BoundingSphere();
 
-        public void Initialize(Model arm, Vector3 POS)
+        public void Initialize(Model kitModel, Vector3 position)
         {
-            model = arm;
-            pos = POS;
+            model = kitModel;
+            pos = position;
             // The sphere is set only here from the spawn position; moving pos afterwards leaves
             // the pickup sphere where it was.
             bs.Center = pos;

@@ -17,9 +17,9 @@ namespace BattleCubes.Gameplay.Drops.Weapons
         /// </summary>
         BoundingSphere bs = new BoundingSphere();
 
-        public void Initialize(Model arm, Vector3 pos)
+        public void Initialize(Model handgunModel, Vector3 pos)
         {
-            model = arm;
+            model = handgunModel;
             
 
             // Replaces the default position, so the field initializer only matters if Initialize
