@@ -522,9 +522,9 @@ namespace BattleCubes.Gameplay
 
                 #region Temp Health
 
-                int j = 0;
+                int playerI = 0;
                 if (playerIndex == Controller.playerTwo && Game1.gamePlay.localPlayers.Count > 1)
-                    j = 1;
+                    playerI = 1;
 
                 if (tempHealth < health)
                     tempHealth += 0.5f;
@@ -534,8 +534,6 @@ namespace BattleCubes.Gameplay
                 #endregion
 
                 #region Bots
-
-                Player p;
 
                 if (gameMode > 1)
                 {
@@ -549,7 +547,7 @@ namespace BattleCubes.Gameplay
                         {
                             if (!intermission)
                             {
-                                if (j == 0) SpawnBots.waveNumber++;
+                                if (playerI == 0) SpawnBots.waveNumber++;
 
                                 if (SpawnBots.waveNumber > SpawnBots.maxWaves)
                                     GameOver();
@@ -616,14 +614,13 @@ namespace BattleCubes.Gameplay
 
                                     if (bot.isChasing && bot.currentTargetName == networkGamer.Gamertag)
                                     {
-                                        p = networkGamer.Tag as Player;
-                                        bot.ZombieTarget = p.playerPos;
-                                        bot.currentZombieTRotation = p.playerRot;
+                                        bot.ZombieTarget = player.playerPos;
+                                        bot.currentZombieTRotation = player.playerRot;
                                     }
 
                                     if (player.isDead) totalDeadPlayers++;
                                 }
-                                if (Game1.netCode.networkSession.LocalGamers[j].IsHost)
+                                if (Game1.netCode.networkSession.LocalGamers[playerI].IsHost)
                                 {
                                     if (!bot.isChasing && bot.canChase && targetBotID == "")
                                     {
@@ -655,7 +652,7 @@ namespace BattleCubes.Gameplay
                             return;
                         }
 
-                        if (totalDeadPlayers == ((ICollection<NetworkGamer>)Game1.netCode.networkSession.AllGamers).Count)
+                        if (totalDeadPlayers == Game1.netCode.networkSession.AllGamers.Count)
                         {
                             survivalLose = true;
                             GameOver();
@@ -667,7 +664,7 @@ namespace BattleCubes.Gameplay
 
                         #region Update Bots.
 
-                        if (Game1.netCode.networkSession.LocalGamers[j].IsHost)
+                        if (Game1.netCode.networkSession.LocalGamers[playerI].IsHost)
                         {
                             if (playerSphere.Intersects(bot.targetSphere))
                             {
@@ -901,7 +898,7 @@ namespace BattleCubes.Gameplay
                         {
                             // Die.
                             dead = new Dead();
-                            dead.Initialize(j, gameMode);
+                            dead.Initialize(playerI, gameMode);
                             playerState = PlayerState.Dead;
                             cameraRotation.Z = MathHelper.ToRadians(90.0f);
                             cameraRotation.Y = 0;
@@ -940,10 +937,10 @@ namespace BattleCubes.Gameplay
                 {
                     if (timeSinceMove > 500) timeSinceMove = 40;
 
-                    bool up_down = keyState.IsKeyUp(Keys.Up) && keyState.IsKeyUp(Keys.Down) && gamePad.ThumbSticks.Left.Y < 0.1f && gamePad.ThumbSticks.Left.Y > -0.1f;
-                    bool ud_pressed = gamePad.DPad.Down != ButtonState.Pressed && gamePad.DPad.Up != ButtonState.Pressed;
+                    bool upDownReleased = keyState.IsKeyUp(Keys.Up) && keyState.IsKeyUp(Keys.Down) && gamePad.ThumbSticks.Left.Y < 0.1f && gamePad.ThumbSticks.Left.Y > -0.1f;
+                    bool dPadReleased = gamePad.DPad.Down != ButtonState.Pressed && gamePad.DPad.Up != ButtonState.Pressed;
 
-                    if (up_down && ud_pressed)
+                    if (upDownReleased && dPadReleased)
                     {
                         timeSinceMove = 50;
                     }
@@ -1255,13 +1252,13 @@ namespace BattleCubes.Gameplay
             if (keyState.IsKeyDown(Keys.W))
             {
                 cameraPosition.Z += (transformedReference / 3f).Z;
-                bool f = BoundsCheck3D(cameraPosition + transformedReference / 3f);
-                if (!f)
+                bool canMove = BoundsCheck3D(cameraPosition + transformedReference / 3f);
+                if (!canMove)
                     cameraPosition.Z -= (transformedReference / 3f).Z;
 
                 cameraPosition.X += (transformedReference / 3f).X;
-                f = BoundsCheck3D(cameraPosition + transformedReference / 3f);
-                if (!f)
+                canMove = BoundsCheck3D(cameraPosition + transformedReference / 3f);
+                if (!canMove)
                     cameraPosition.X -= (transformedReference / 3f).X;
 
                 isWalking = true;
@@ -1270,13 +1267,13 @@ namespace BattleCubes.Gameplay
             if (gamePad.ThumbSticks.Left.Y > 0.1f)
             {
                 cameraPosition.Z += (transformedReference / 3f * gamePad.ThumbSticks.Left.Y).Z;
-                bool f = BoundsCheck3D(cameraPosition + transformedReference / 3f * gamePad.ThumbSticks.Left.Y);
-                if (!f)
+                bool canMove = BoundsCheck3D(cameraPosition + transformedReference / 3f * gamePad.ThumbSticks.Left.Y);
+                if (!canMove)
                     cameraPosition.Z -= (transformedReference / 3f * gamePad.ThumbSticks.Left.Y).Z;
 
                 cameraPosition.X += (transformedReference / 3f * gamePad.ThumbSticks.Left.Y).X;
-                f = BoundsCheck3D(cameraPosition + transformedReference / 3f * gamePad.ThumbSticks.Left.Y);
-                if (!f)
+                canMove = BoundsCheck3D(cameraPosition + transformedReference / 3f * gamePad.ThumbSticks.Left.Y);
+                if (!canMove)
                     cameraPosition.X -= (transformedReference / 3f * gamePad.ThumbSticks.Left.Y).X;
 
                 isWalking = true;
@@ -1287,13 +1284,13 @@ namespace BattleCubes.Gameplay
             if (keyState.IsKeyDown(Keys.S))
             {
                 cameraPosition.Z -= (transformedReference / 3f).Z;
-                bool f = BoundsCheck3D(cameraPosition - transformedReference / 3f);
-                if (!f)
+                bool canMove = BoundsCheck3D(cameraPosition - transformedReference / 3f);
+                if (!canMove)
                     cameraPosition.Z += (transformedReference / 3f).Z;
 
                 cameraPosition.X -= (transformedReference / 3f).X;
-                f = BoundsCheck3D(cameraPosition - transformedReference / 3f);
-                if (!f)
+                canMove = BoundsCheck3D(cameraPosition - transformedReference / 3f);
+                if (!canMove)
                     cameraPosition.X += (transformedReference / 3f).X;
 
                 isWalking = true;
@@ -1302,13 +1299,13 @@ namespace BattleCubes.Gameplay
             if (gamePad.ThumbSticks.Left.Y < -0.1f)
             {
                 cameraPosition.Z += (transformedReference / 3f * gamePad.ThumbSticks.Left.Y).Z;
-                bool f = BoundsCheck3D(cameraPosition + transformedReference / 3f * gamePad.ThumbSticks.Left.Y);
-                if (!f)
+                bool canMove = BoundsCheck3D(cameraPosition + transformedReference / 3f * gamePad.ThumbSticks.Left.Y);
+                if (!canMove)
                     cameraPosition.Z -= (transformedReference / 3f * gamePad.ThumbSticks.Left.Y).Z;
 
                 cameraPosition.X += (transformedReference / 3f * gamePad.ThumbSticks.Left.Y).X;
-                f = BoundsCheck3D(cameraPosition + transformedReference / 3f * gamePad.ThumbSticks.Left.Y);
-                if (!f)
+                canMove = BoundsCheck3D(cameraPosition + transformedReference / 3f * gamePad.ThumbSticks.Left.Y);
+                if (!canMove)
                     cameraPosition.X -= (transformedReference / 3f * gamePad.ThumbSticks.Left.Y).X;
 
                 isWalking = true;
@@ -1327,13 +1324,13 @@ namespace BattleCubes.Gameplay
                 transformedReference = Vector3.Transform(transformedReference, rotationMatrix);
 
                 cameraPosition.Z += transformedReference.Z;
-                bool f = BoundsCheck3D(cameraPosition + transformedReference);
-                if (!f)
+                bool canMove = BoundsCheck3D(cameraPosition + transformedReference);
+                if (!canMove)
                     cameraPosition.Z -= transformedReference.Z;
 
                 cameraPosition.X += transformedReference.X;
-                f = BoundsCheck3D(cameraPosition + transformedReference);
-                if (!f)
+                canMove = BoundsCheck3D(cameraPosition + transformedReference);
+                if (!canMove)
                     cameraPosition.X -= transformedReference.X;
 
                 isWalking = true;
@@ -1350,13 +1347,13 @@ namespace BattleCubes.Gameplay
                 transformedReference = Vector3.Transform(transformedReference, rotationMatrix);
 
                 cameraPosition.Z += (transformedReference * -gamePad.ThumbSticks.Left.X).Z;
-                bool f = BoundsCheck3D(cameraPosition + transformedReference * -gamePad.ThumbSticks.Left.X);
-                if (!f)
+                bool canMove = BoundsCheck3D(cameraPosition + transformedReference * -gamePad.ThumbSticks.Left.X);
+                if (!canMove)
                     cameraPosition.Z -= (transformedReference * -gamePad.ThumbSticks.Left.X).Z;
 
                 cameraPosition.X += (transformedReference * -gamePad.ThumbSticks.Left.X).X;
-                f = BoundsCheck3D(cameraPosition + transformedReference * -gamePad.ThumbSticks.Left.X);
-                if (!f)
+                canMove = BoundsCheck3D(cameraPosition + transformedReference * -gamePad.ThumbSticks.Left.X);
+                if (!canMove)
                     cameraPosition.X -= (transformedReference * -gamePad.ThumbSticks.Left.X).X;
 
                 isWalking = true;
@@ -1375,13 +1372,13 @@ namespace BattleCubes.Gameplay
                 transformedReference = Vector3.Transform(transformedReference, rotationMatrix);
 
                 cameraPosition.Z += transformedReference.Z;
-                bool f = BoundsCheck3D(cameraPosition + transformedReference);
-                if (!f)
+                bool canMove = BoundsCheck3D(cameraPosition + transformedReference);
+                if (!canMove)
                     cameraPosition.Z -= transformedReference.Z;
 
                 cameraPosition.X += transformedReference.X;
-                f = BoundsCheck3D(cameraPosition + transformedReference);
-                if (!f)
+                canMove = BoundsCheck3D(cameraPosition + transformedReference);
+                if (!canMove)
                     cameraPosition.X -= transformedReference.X;
 
                 isWalking = true;
@@ -1398,13 +1395,13 @@ namespace BattleCubes.Gameplay
                 transformedReference = Vector3.Transform(transformedReference, rotationMatrix);
 
                 cameraPosition.Z += (transformedReference * gamePad.ThumbSticks.Left.X).Z;
-                bool f = BoundsCheck3D(cameraPosition + transformedReference * gamePad.ThumbSticks.Left.X);
-                if (!f)
+                bool canMove = BoundsCheck3D(cameraPosition + transformedReference * gamePad.ThumbSticks.Left.X);
+                if (!canMove)
                     cameraPosition.Z -= (transformedReference * gamePad.ThumbSticks.Left.X).Z;
 
                 cameraPosition.X += (transformedReference * gamePad.ThumbSticks.Left.X).X;
-                f = BoundsCheck3D(cameraPosition + transformedReference * gamePad.ThumbSticks.Left.X);
-                if (!f)
+                canMove = BoundsCheck3D(cameraPosition + transformedReference * gamePad.ThumbSticks.Left.X);
+                if (!canMove)
                     cameraPosition.X -= (transformedReference * gamePad.ThumbSticks.Left.X).X;
 
                 isWalking = true;
@@ -1455,8 +1452,6 @@ namespace BattleCubes.Gameplay
             #region Weapon Switch Controls
 
             // Weapon Switch Controls.
-
-            Vector3 moveVector = (cameraPosition + transformedReference + new Vector3(100)) / 10;
 
             MouseState ms = Mouse.GetState();
 
