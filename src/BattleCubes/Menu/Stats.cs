@@ -52,10 +52,10 @@ namespace BattleCubes.Menu
 
         public void Update(GameTime gameTime)
         {
-            KeyboardState KS = Keyboard.GetState();
-            GamePadState GPS = GamePad.GetState(playerIndex);
+            KeyboardState keyState = Keyboard.GetState();
+            GamePadState gamePad = GamePad.GetState(playerIndex);
 
-            if (GPS.Buttons.B == ButtonState.Pressed || KS.IsKeyDown(Keys.Escape))
+            if (gamePad.Buttons.B == ButtonState.Pressed || keyState.IsKeyDown(Keys.Escape))
             {
                 // Leaving saves the stats and reloads both players' stats, so edits made here
                 // reach whichever slot shares the saved data.
@@ -75,9 +75,9 @@ namespace BattleCubes.Menu
 
                 // A press is only acted on after A and Enter were both seen released, so holding
                 // the button advances the hat once, not every tick.
-                if ((GPS.Buttons.A == ButtonState.Released && KS.IsKeyUp(Keys.Enter)))
+                if ((gamePad.Buttons.A == ButtonState.Released && keyState.IsKeyUp(Keys.Enter)))
                     canGo = true;
-                if ((GPS.Buttons.A == ButtonState.Pressed || KS.IsKeyDown(Keys.Enter)) && canGo == true) 
+                if ((gamePad.Buttons.A == ButtonState.Pressed || keyState.IsKeyDown(Keys.Enter)) && canGo == true) 
                 {
                     canGo = false;
                     if (selectedItem == 0)
@@ -97,28 +97,28 @@ namespace BattleCubes.Menu
 
                 // With no key held and the stick inside the 0.1 dead zone, the delay is cleared so
                 // the next push moves at once.
-                if (KS.IsKeyUp(Keys.Up) && KS.IsKeyUp(Keys.Down) && GPS.ThumbSticks.Left.Y < 0.1f && GPS.ThumbSticks.Left.Y > -0.1f)
+                if (keyState.IsKeyUp(Keys.Up) && keyState.IsKeyUp(Keys.Down) && gamePad.ThumbSticks.Left.Y < 0.1f && gamePad.ThumbSticks.Left.Y > -0.1f)
                     timeSinceMove = 50;
 
                 // A held direction repeats only after more than 30 ticks; moving down from the
                 // last item wraps to the first.
-                if ((KS.IsKeyDown(Keys.Down) || GPS.ThumbSticks.Left.Y < -0.1f) && selectedItem < items.Count() - 1 && timeSinceMove > 30)
+                if ((keyState.IsKeyDown(Keys.Down) || gamePad.ThumbSticks.Left.Y < -0.1f) && selectedItem < items.Count() - 1 && timeSinceMove > 30)
                 {
                     selectedItem++;
                     timeSinceMove = 0;
                 }
-                else if ((KS.IsKeyDown(Keys.Down) || GPS.ThumbSticks.Left.Y < -0.1f) && selectedItem == items.Count() - 1 && timeSinceMove > 30)
+                else if ((keyState.IsKeyDown(Keys.Down) || gamePad.ThumbSticks.Left.Y < -0.1f) && selectedItem == items.Count() - 1 && timeSinceMove > 30)
                 {
                     selectedItem = 0;
                     timeSinceMove = 0;
                 }
 
-                if ((KS.IsKeyDown(Keys.Up) || GPS.ThumbSticks.Left.Y > 0.1f) && selectedItem > 0 && timeSinceMove > 30)
+                if ((keyState.IsKeyDown(Keys.Up) || gamePad.ThumbSticks.Left.Y > 0.1f) && selectedItem > 0 && timeSinceMove > 30)
                 {
                     selectedItem--;
                     timeSinceMove = 0;
                 }
-                else if ((KS.IsKeyDown(Keys.Up) || GPS.ThumbSticks.Left.Y > 0.1f) && selectedItem == 0 && timeSinceMove > 30)
+                else if ((keyState.IsKeyDown(Keys.Up) || gamePad.ThumbSticks.Left.Y > 0.1f) && selectedItem == 0 && timeSinceMove > 30)
                 {
                     // Moving up from the first item wraps to the last.
                     selectedItem = items.Count() - 1;
