@@ -265,8 +265,8 @@ namespace BattleCubes.Gameplay.Weapons
 
                         CastBulletRay();
                         // Recoil: the gun moves 0.1 toward the camera and tilts 0.08 rad, and the
-                        // camera pitch rises by 0.01. Lines 221 and 222 ease the gun back by 0.02
-                        // per frame.
+                        // camera pitch rises by 0.01. The last two lines of Fire ease the gun back
+                        // by 0.02 per frame.
                         weaponOffset.Z += 0.1f;
                         weaponRot.X += 0.08f;
 
